@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+namespace POEMate
+{
+	public class CustomImageButton:Button
+	{
+		public CustomImageButton()
+		{
+		}
+	}
+}

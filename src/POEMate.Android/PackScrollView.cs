@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace POEMate
+{
+	public class PackScrollView:ScrollView
+	{
+		public PackScrollView()
+		{
+		}
+	}
+
+}

@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace POEMate
+{
+    public partial class SplashScreen : ContentPage
+    {
+        public SplashScreen ()
+        {
+            InitializeComponent ();
+        }
+    }
+}
