@@ -264,6 +264,13 @@ namespace POEMate
 			Multiplier = 100;
 		}
 
+		public SupportGem( POEGem gem, int Level, int Quality ) : base( gem )
+		{
+			Multiplier = 100;
+			this.Level = Level;
+			this.Quality = Quality;
+		}
+
 
 		[JsonIgnore]
 		static readonly double[] BloodMagicLevels = {100,245,242,239,237,234,232,229,226,224,221,218,216,213,211,208,205,203,200,197,196,193,190,187,184,181,178,175,172,169,166};

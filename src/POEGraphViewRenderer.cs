@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(POEMate.POEGraphView), typeof(POEMate.Droid.POEGraphViewRenderer))]
+
 namespace POEMate.Droid
 {
     using System.ComponentModel;
@@ -113,6 +115,7 @@ namespace POEMate.Droid
         public void InitSkillTree()
         {
             this.SkillTreeInitialized = true;
+            App.skilltree.StartTreeDownload();
             this.Invalidate();
         }
 
@@ -129,6 +132,20 @@ namespace POEMate.Droid
 
         public Dictionary<string, Bitmap> Bitmaps;
         private RectF ArcRect;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.View> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
+            this.XFView = (POEGraphView)e.NewElement;
+            this.GLView = new GLView(this.Context, this.XFView);
+            this.SetNativeControl(this.GLView);
+            this.GLView.Touch += this.HandleTouch;
+        }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -194,7 +194,7 @@ namespace POEMate
         }
 
 
-        private string ascendancyClass;
+        private string ascendancyClass = "";
         public string AscendancyClass
         {
             set
@@ -1446,7 +1446,7 @@ namespace POEMate
                 App.UI.SetSelectedChar(ClassIndex, AscStart == null ? null : AscStart.Ascendancy);
                 StartNodes[ClassIndex].IsActive = true;     // a bug in setselectedchar we will set this second time
                 SkillNodes[StartNodes[ClassIndex].NodeID].IsActive = true;
-                if (AscendancyClass != null)
+                if (!string.IsNullOrEmpty(AscendancyClass))
                     App.skilltree.SkillNodes.Values.First(p => p.Ascendancy == AscendancyClass && p.AscendancyStart).IsActive = true;
                 if (Path != null)
                     ActivateSecondaryClass(Path.Name);

@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Newtonsoft.Json;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Keyboard = Xamarin.Forms.Keyboard;
 
 namespace POEMate

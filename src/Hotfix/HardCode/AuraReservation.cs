@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using Android.Icu.Number;
 
 namespace POEMate
 {

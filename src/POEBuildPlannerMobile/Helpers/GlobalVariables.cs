@@ -121,7 +121,7 @@ namespace POEMate
 		public float S;
 		public float T;
 	}
-	struct Color
+	struct GLColor
 	{
 		public float red;
 		public float green;

@@ -29,7 +29,7 @@ namespace POEMate
     }
 
     [AddINotifyPropertyChangedInterface]
-    public class SustainState
+    public class SustainState : INotifyPropertyChanged
     {
         public int NumberOfLinks { get; set; }
         public double WeaponBaseAttackSpeed { get; set; }

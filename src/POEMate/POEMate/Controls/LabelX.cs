@@ -1,5 +1,4 @@
 using System;
-using StaticPack;
 using Xamarin.Forms;
 
 namespace POEMate

@@ -1,4 +1,3 @@
-using StaticPack;
 using System;
 using System.Net.Http;
 using Xamarin.Forms;

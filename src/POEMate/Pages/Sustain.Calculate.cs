@@ -1,0 +1,9 @@
+namespace POEMate
+{
+    public partial class Sustain
+    {
+        public void CalculateSustain(bool gemsChanged)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace POEMate
+{
+    public static partial class JewelManager
+    {
+        public static void UpdateJeweledNode(SkillNode jewelNode)
+        {
+        }
+    }
+}
