@@ -20,44 +20,29 @@ namespace Android.BillingClient.Api
 
     public class BillingResult : Java.Lang.Object
     {
-        internal BillingResult(BillingResponseCode code, string message)
+        internal BillingResult(BillingResponseCode code, string message = "")
         {
             ResponseCode = code;
             DebugMessage = message;
         }
 
         public BillingResponseCode ResponseCode { get; }
-
         public string DebugMessage { get; }
     }
 
     public class SkuDetails : Java.Lang.Object
     {
-        public SkuDetails(string sku, string price, string title, string description)
-        {
-            Sku = sku;
-            Price = price;
-            Title = title;
-            Description = description;
-        }
+        public SkuDetails(string sku, string price) => (Sku, Price) = (sku, price);
 
         public string Sku { get; }
         public string Price { get; }
-        public string Title { get; }
-        public string Description { get; }
-        public string Type => BillingClient.SkuType.Inapp;
     }
 
     public class Purchase : Java.Lang.Object
     {
-        internal Purchase(string sku)
-        {
-            Skus = new List<string> { sku };
-            PurchaseToken = System.Guid.NewGuid().ToString("N");
-        }
+        internal Purchase(string sku) => Skus = new List<string> { sku };
 
         public IList<string> Skus { get; }
-        public string PurchaseToken { get; }
         public PurchaseState PurchaseState => PurchaseState.Purchased;
     }
 
@@ -72,18 +57,8 @@ namespace Android.BillingClient.Api
         {
             readonly SkuDetailsParams p = new SkuDetailsParams();
 
-            public Builder SetSkusList(IList<string> skus)
-            {
-                p.SkusList = skus;
-                return this;
-            }
-
-            public Builder SetType(string type)
-            {
-                p.SkuType = type;
-                return this;
-            }
-
+            public Builder SetSkusList(IList<string> skus) { p.SkusList = skus; return this; }
+            public Builder SetType(string type) { p.SkuType = type; return this; }
             public SkuDetailsParams Build() => p;
         }
     }
@@ -98,23 +73,14 @@ namespace Android.BillingClient.Api
         {
             readonly BillingFlowParams p = new BillingFlowParams();
 
-            public Builder SetSkuDetails(SkuDetails details)
-            {
-                p.SkuDetails = details;
-                return this;
-            }
-
+            public Builder SetSkuDetails(SkuDetails details) { p.SkuDetails = details; return this; }
             public BillingFlowParams Build() => p;
         }
     }
 
     public class QuerySkuDetailsResult
     {
-        public QuerySkuDetailsResult(BillingResult result, IList<SkuDetails> details)
-        {
-            Result = result;
-            SkuDetails = details;
-        }
+        public QuerySkuDetailsResult(BillingResult result, IList<SkuDetails> details) => (Result, SkuDetails) = (result, details);
 
         public BillingResult Result { get; }
         public IList<SkuDetails> SkuDetails { get; }
@@ -122,11 +88,7 @@ namespace Android.BillingClient.Api
 
     public class QueryPurchasesResult
     {
-        public QueryPurchasesResult(BillingResult result, IList<Purchase> purchases)
-        {
-            Result = result;
-            Purchases = purchases;
-        }
+        public QueryPurchasesResult(BillingResult result, IList<Purchase> purchases) => (Result, Purchases) = (result, purchases);
 
         public BillingResult Result { get; }
         public IList<Purchase> Purchases { get; }
@@ -151,38 +113,31 @@ namespace Android.BillingClient.Api
         public static class SkuType
         {
             public const string Inapp = "inapp";
-            public const string Subs = "subs";
         }
 
+        // The store's product list, as the Play Console would hold it.
         public static Dictionary<string, SkuDetails> Catalog { get; } = new Dictionary<string, SkuDetails>
         {
-            ["POEMateSupporterPack"] = new SkuDetails("POEMateSupporterPack", "$2.99", "Supporter Pack",
-                "Include: Save/Load Builds, Life/Mana/ES Summary, Pseudo Totals, Radius Jewels")
+            ["POEMateSupporterPack"] = new SkuDetails("POEMateSupporterPack", "$2.99")
         };
 
+        // Test-only: the user has paid for this product (purchase flows then succeed and restore finds it).
         public static void MarkPurchased(string sku)
         {
-            lock (purchased)
-            {
-                purchased.Add(sku);
-            }
+            lock (purchased) purchased.Add(sku);
         }
 
         public static void ClearPurchases()
         {
-            lock (purchased)
-            {
-                purchased.Clear();
-            }
+            lock (purchased) purchased.Clear();
         }
 
         static bool IsPurchased(string sku)
         {
-            lock (purchased)
-            {
-                return purchased.Contains(sku);
-            }
+            lock (purchased) return purchased.Contains(sku);
         }
+
+        static readonly BillingResult Disconnected = new BillingResult(BillingResponseCode.ServiceDisconnected, "Billing service is not connected.");
 
         public bool IsReady { get; private set; }
 
@@ -191,69 +146,49 @@ namespace Android.BillingClient.Api
         public void StartConnection(IBillingClientStateListener stateListener)
         {
             IsReady = true;
-            stateListener?.OnBillingSetupFinished(Result(BillingResponseCode.Ok, ""));
+            stateListener?.OnBillingSetupFinished(new BillingResult(BillingResponseCode.Ok));
         }
-
-        public void EndConnection() => IsReady = false;
 
         public Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams skuParams)
         {
-            if (!IsReady)
-            {
-                return Task.FromResult(new QuerySkuDetailsResult(Disconnected(), null));
-            }
             var found = (skuParams.SkusList ?? new List<string>()).Where(Catalog.ContainsKey).Select(s => Catalog[s]).ToList();
-            return Task.FromResult(new QuerySkuDetailsResult(Result(BillingResponseCode.Ok, ""), found));
+            return Task.FromResult(IsReady ? new QuerySkuDetailsResult(new BillingResult(BillingResponseCode.Ok), found) : new QuerySkuDetailsResult(Disconnected, null));
         }
 
         public Task<QueryPurchasesResult> QueryPurchasesAsync(string skuType)
         {
-            if (!IsReady)
-            {
-                return Task.FromResult(new QueryPurchasesResult(Disconnected(), new List<Purchase>()));
-            }
             var owned = Catalog.Keys.Where(IsPurchased).Select(s => new Purchase(s)).ToList();
-            return Task.FromResult(new QueryPurchasesResult(Result(BillingResponseCode.Ok, ""), owned));
+            return Task.FromResult(IsReady ? new QueryPurchasesResult(new BillingResult(BillingResponseCode.Ok), owned) : new QueryPurchasesResult(Disconnected, new List<Purchase>()));
         }
 
         public BillingResult LaunchBillingFlow(Activity activity, BillingFlowParams flowParams)
         {
+            var sku = flowParams.SkuDetails?.Sku;
             if (!IsReady)
             {
-                return Disconnected();
+                return Disconnected;
             }
-            var sku = flowParams.SkuDetails?.Sku;
             if (sku == null || !Catalog.ContainsKey(sku))
             {
-                return Result(BillingResponseCode.ItemUnavailable, "The requested product is not available for purchase.");
+                return new BillingResult(BillingResponseCode.ItemUnavailable, "The requested product is not available for purchase.");
             }
             if (IsPurchased(sku))
             {
-                listener?.OnPurchasesUpdated(Result(BillingResponseCode.Ok, ""), new List<Purchase> { new Purchase(sku) });
+                listener?.OnPurchasesUpdated(new BillingResult(BillingResponseCode.Ok), new List<Purchase> { new Purchase(sku) });
             }
             else
             {
-                listener?.OnPurchasesUpdated(Result(BillingResponseCode.UserCancelled, "User canceled the purchase flow."), null);
+                listener?.OnPurchasesUpdated(new BillingResult(BillingResponseCode.UserCancelled, "User canceled the purchase flow."), null);
             }
-            return Result(BillingResponseCode.Ok, "");
+            return new BillingResult(BillingResponseCode.Ok);
         }
-
-        static BillingResult Result(BillingResponseCode code, string message) => new BillingResult(code, message);
-
-        static BillingResult Disconnected() => Result(BillingResponseCode.ServiceDisconnected, "Billing service is not connected.");
 
         public class Builder : Java.Lang.Object
         {
             readonly BillingClient client = new BillingClient();
 
-            public Builder SetListener(IPurchasesUpdatedListener listener)
-            {
-                client.listener = listener;
-                return this;
-            }
-
+            public Builder SetListener(IPurchasesUpdatedListener listener) { client.listener = listener; return this; }
             public Builder EnablePendingPurchases() => this;
-
             public BillingClient Build() => client;
         }
     }
