@@ -103,12 +103,12 @@ namespace POEMate
         }
 
         [JsonIgnore]
-        private readonly double[] ClarityLevels = new double[30] { 0,
+        private readonly double[] ClarityLevels = new double[31] { 0,
         2.9, 4.4, 6.5, 8.4, 10.4, 12.5,
         14.5, 16, 17.5, 19, 20.5, 22.5,
         23.5, 25, 26.5, 28, 29.5, 31,
         32, 33, 34, 34, 36, 37,
-        38, 39, 40, 41, 42 };
+        38, 39, 40, 41, 42, 43 };
 
         [JsonIgnore]
         private readonly double[] DisciplineLevels = new double[31] { 0,
