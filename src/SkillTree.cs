@@ -152,9 +152,15 @@ namespace POEMate
                 if (ci2 != value)
                 {
                     if (value == 8) // no class
-                        StartNodes[ci2].IsActive = false;
+                    {
+                        StartNodes[ci2].IsActive = ci2 == ci;
+                        SkillNodes[StartNodes[ci2].NodeID].IsActive = ci2 == ci;
+                    }
                     else
+                    {
                         StartNodes[value].IsActive = true;
+                        SkillNodes[StartNodes[value].NodeID].IsActive = true;
+                    }
                     ci2 = value;
                     NotifyPropertyChanged("ClassIndex2");
                 }
@@ -204,7 +210,10 @@ namespace POEMate
                     foreach (var node in SkillNodes.Values.Where(p => p.Ascendancy == ascendancyClass))
                         node.IsActive = false;
                     if (ascendancyClass == "Ascendant")
+                    {
                         ClassIndex2 = 8;
+                        UpdateActiveNodesStates();
+                    }
                     ascendancyClass = value;
                     NotifyPropertyChanged("AscendancyClass");
                     if (IsLoaded && ascendancy2Class != "")
