@@ -133,7 +133,7 @@ namespace POEMate
 						{
 							adjustedlevel = POEGem.Gems[Name].Level.Length - 1;
 						}
-						levels.Add(line.Replace("#X", Convert.ToString(POEGem.Gems[Name].Level[adjustedlevel].X[i], Usculture)));
+						levels.Add(line.Replace("#X", Convert.ToString(POEGem.Gems[Name].Level[adjustedlevel].X[i++], Usculture)));
 					}
 				}
 				return levels.ToArray();
