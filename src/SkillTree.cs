@@ -1503,6 +1503,7 @@ namespace POEMate
                 SkillNode StartChar = SkillNodes.Values.FirstOrDefault(p => p.AscendancyStart && p.Ascendancy == AscendancyClass);
                 if (StartChar != null)
                     StartChar.IsActive = true;
+                SkillNodes[StartNodes[ClassIndex].NodeID].IsActive = true;
             }
             else
             {
