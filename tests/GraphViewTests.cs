@@ -79,5 +79,106 @@ namespace POEMate.Tests
             Assert.Equal(new[] { 1000 }, tree.SkillNodes.Values.Where(n => n.IsActive && n.ID > 0).Select(n => n.ID));
             Assert.Equal("Allocated Points 0 [0] [0]", points.Text);
         }
+        static int[] Active(SkillTree tree) => tree.SkillNodes.Values.Where(n => n.IsActive && n.ID > 0).Select(n => n.ID).OrderBy(i => i).ToArray();
+
+        [Theory]
+        [InlineData(2002, "1000,2001,2002,35754,58833")]
+        [InlineData(2007, "1000,2001,2002,2004,2005,2007,35754,58833")]
+        [InlineData(2101, "1000,35754,58833")]
+        [InlineData(3102, "1000,35754,58833")]
+        public void ActivateNodeTakesTheShortestPathFromTheTreeOfOwnClass(int id, string active)
+        {
+            AppHost.Launch();
+            App.skilltree.ActivateNode(id, true);
+            Assert.Equal(active, string.Join(",", Active(App.skilltree)));
+        }
+
+        [Fact]
+        public void AnAscendancyTakesEightPointsAtMost()
+        {
+            AppHost.Launch();
+            App.UI.SetSelectedChar(1, "Juggernaut");
+            App.skilltree.ActivateNode(3110, true);
+            Assert.Equal(8, App.skilltree.AscendancyPointsSpent);
+            Assert.True(App.skilltree.SkillNodes[3108].IsActive && !App.skilltree.SkillNodes[3109].IsActive && !App.skilltree.SkillNodes[3110].IsActive);
+        }
+
+        [Theory]
+        [InlineData(2005, false, "2005")]
+        [InlineData(2006, false, "2006,2008")]
+        [InlineData(2002, false, "2002,2004,2005,2006,2007,2008")]
+        [InlineData(1000, false, "")]
+        [InlineData(2006, true, "2006,2008")]
+        public void DeactivatingCutsOffTheNodesNoLongerJoinedToTheStart(int id, bool preview, string cut)
+        {
+            AppHost.Launch();
+            var tree = App.skilltree;
+            foreach (int n in new[] { 2007, 2008, 2005, 2006 })
+            {
+                tree.ActivateNode(n, true);
+            }
+            var before = Active(tree);
+            tree.DeactivateNode(id, !preview);
+            var gone = preview ? tree.SkillNodes.Values.Where(n => n.WillDeactivate).Select(n => n.ID).OrderBy(i => i).ToArray() : before.Except(Active(tree)).ToArray();
+            Assert.Equal(cut, string.Join(",", gone));
+            Assert.Equal(preview ? before : Active(tree), Active(tree));
+        }
+
+        [Theory]
+        [InlineData(0, 1, false, 1)]
+        [InlineData(29, 1, false, 30)]
+        [InlineData(36, 1, false, 30)]
+        [InlineData(37, 1, false, 31)]
+        [InlineData(38, 0, false, 30)]
+        [InlineData(39, 0, false, 31)]
+        [InlineData(10, 1, true, 10)]
+        public void CharLevelFollowsThePointsSpentAndTheirBonuses(int points, int bandit, bool unleashed, int level)
+        {
+            AppHost.Launch();
+            var tree = App.skilltree;
+            tree.BanditNormal = bandit;
+            foreach (var n in tree.SkillNodes.Values.Where(n => n.ID > 0 && !n.IsAscendancy && n.StartID < 0))
+            {
+                n.IsActive = points-- > 0;
+            }
+            tree.SkillNodes[3007].IsActive = unleashed;
+            tree.BuildStatsTotals();
+            Assert.Equal(level, tree.CharLevel);
+        }
+
+        [Theory]
+        [InlineData(58833, "", "", false, false, true)]
+        [InlineData(3101, "Juggernaut", "", true, false, true)]
+        [InlineData(3101, "Juggernaut", "", false, false, false)]
+        [InlineData(3201, "Juggernaut", "", true, false, false)]
+        [InlineData(5001, "Juggernaut", "Warlock", false, true, true)]
+        [InlineData(5001, "Juggernaut", "Warlock", true, false, false)]
+        public void OnlyTheNodesOfAnOpenDiscAreClickable(int id, string asc, string asc2, bool open, bool open2, bool clickable)
+        {
+            AppHost.Launch();
+            var view = App.UI.GraphViewControl;
+            view.AscendancyClass = asc;
+            view.Ascendancy2Class = asc2;
+            view.AscendancyPanelOpen = open;
+            view.Ascendancy2PanelOpen = open2;
+            Assert.Equal(clickable, view.IsNodeClickable(App.skilltree.SkillNodes[id]));
+        }
+
+        [Fact]
+        public void TheAscendancyButtonOpensAndClosesTheDisc()
+        {
+            AppHost.Launch();
+            App.UI.SetSelectedChar(1, "Juggernaut");
+            var view = App.UI.GraphViewControl;
+            view.MoveToChar(1);
+            var button = new SkillNode { Position = App.skilltree.AscendancyButtonCenter["Juggernaut"] };
+            Tap(button);
+            Assert.False(view.AscendancyPanelOpen);
+            Tap(App.skilltree.SkillNodes[3101]);
+            Assert.Null(App.skilltree.LastTappedNode);
+            Tap(button);
+            Tap(App.skilltree.SkillNodes[3101]);
+            Assert.True(view.AscendancyPanelOpen && App.skilltree.SkillNodes[3101].WillActivate);
+        }
     }
 }
