@@ -1512,6 +1512,7 @@ namespace POEMate
                 SkillNode StartChar = SkillNodes.Values.FirstOrDefault(p => p.AscendancyStart && p.Ascendancy == AscendancyClass);
                 if (StartChar != null)
                     StartChar.IsActive = true;
+                SkillNodes[StartNodes[ClassIndex].NodeID].IsActive = true;
             }
             else
             {
