@@ -1528,7 +1528,7 @@ namespace POEMate
             string temp = "";
             if (URL.Contains("/"))
             {
-                string pobEncodedUrl = "https://pastebin.com/raw/" + URL.Split('/').Last();
+                string pobEncodedUrl = (Environment.GetEnvironmentVariable("POEMATE_PASTEBIN_URL") ?? "https://pastebin.com/raw/") + URL.Split('/').Last();
                 HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(pobEncodedUrl);
                 temp = await response.Content.ReadAsStringAsync();
