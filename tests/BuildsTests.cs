@@ -35,7 +35,8 @@ namespace POEMate.Tests
         static Button Button(Element root, string text) => root.Descendants().OfType<Button>().First(b => b.Text == text);
         static SaveLoadPanel Panel => AppHost.View<SaveLoadPanel>("BuildSelectFrame");
         static ListView Rows => Panel.FindByName<ListView>("BuildsList");
-        static BuildInfo Row(string name) => Rows.Cells.Select(c => (BuildInfo)c.BindingContext).First(b => b.Name == name);
+        static Cell RowCell(string name) => Rows.Cells.First(c => ((BuildInfo)c.BindingContext).Name == name);
+        static BuildInfo Row(string name) => (BuildInfo)RowCell(name).BindingContext;
         static string[] Files() => Directory.GetFiles(Path.Combine(AppHost.Documents, "Builds")).Select(Path.GetFileName).OrderBy(f => f).ToArray();
         static bool Active(params int[] ids) => ids.All(i => App.skilltree.SkillNodes[i].IsActive);
 
@@ -71,29 +72,118 @@ namespace POEMate.Tests
             OpenBuilds();
             Rows.SelectedItem = Row("Juggernaut build");
             Assert.False(Panel.IsVisible);
-            Assert.Equal(1, App.skilltree.ClassIndex);
-            Assert.Equal("Juggernaut", App.skilltree.AscendancyClass);
-            Assert.True(Active(2101, 2102, 3101));
-            Assert.False(Active(2301));
-            Assert.Equal(55, App.skilltree.LifeManaESStats.GearLife);
+            Assert.Equal((1, "Juggernaut", 55d), (App.skilltree.ClassIndex, App.skilltree.AscendancyClass, App.skilltree.LifeManaESStats.GearLife));
+            Assert.True(Active(2101, 2102, 3101) && !Active(2301));
 
             OpenBuilds();
             var edit = Panel.FindByName<Button>("EditButton");
             edit.SendClicked();
-            var cell = Rows.Cells.First(c => c.BindingContext == Row("Juggernaut build"));
-            cell.Descendants().OfType<Entry>().First().Text = "Jugg";
+            RowCell("Juggernaut build").Descendants().OfType<Entry>().First().Text = "Jugg";
             edit.SendClicked();
             Assert.Equal(new[] { "10_Jugg.json", "31_Elementalist_build.json" }, Files());
 
             edit.SendClicked();
-            var delete = Button(Rows.Cells.First(c => c.BindingContext == Row("Jugg")), "Delete");
+            var delete = Button(RowCell("Jugg"), "Delete");
             delete.SendClicked();
             Assert.Equal("Delete", activity.Answer(false).Accept);
-            Assert.Equal(2, Rows.Cells.Count);
+            Assert.Equal((2, 2), (Rows.Cells.Count, Files().Length));
             delete.SendClicked();
             activity.Answer(true);
             Assert.Equal(new[] { "31_Elementalist_build.json" }, Files());
-            Assert.Equal("Elementalist build", Assert.Single(Rows.Cells).BindingContext is BuildInfo b ? b.Name : null);
+            Assert.Equal("Elementalist build", ((BuildInfo)Assert.Single(Rows.Cells).BindingContext).Name);
+        }
+
+        [Theory]
+        [InlineData("address")]
+        [InlineData("pob")]
+        [InlineData("pastebin")]
+        public void PasteGivesBackTheCopiedClassAscendancyAndNodes(string form)
+        {
+            AppHost.Launch();
+            Paste(Url(6, 3, 2601, 4801));
+            Button(App.UI, "Copy").SendClicked();
+            var address = ActivityHost.Clipboard.Text;
+            Button(App.UI, "Reset").SendClicked();
+            Paste(Url(1, 1, 2101));
+            File.WriteAllText(Path.Combine(PasteFolder, "PbCode"), PobCode(address));
+            Paste(form == "address" ? address : form == "pob" ? PobCode(address) : "https://pastebin.com/PbCode");
+            Assert.Equal((6, "Saboteur"), (App.skilltree.ClassIndex, App.skilltree.AscendancyClass));
+            Assert.True(Active(2601, 4801) && !Active(2101));
+            Assert.Equal(address, App.skilltree.SaveToURL());
+        }
+
+        [Theory]
+        [InlineData(null, false)]
+        [InlineData("no build here", true)]
+        [InlineData("https://pastebin.com/missing", true)]
+        public void PasteOfNoBuildKeepsTheClass(string text, bool keepsNodes)
+        {
+            AppHost.Launch();
+            Paste(Url(1, 1, 2101));
+            Paste(text);
+            Assert.Equal(1, App.skilltree.ClassIndex);
+            Assert.Equal(keepsNodes, Active(2101));
+            Assert.Equal("Juggernaut build", App.UISwitch.CurrentBuildName);
+        }
+
+        [Theory]
+        [InlineData("10", "My Jugg", "10_My_Jugg.json")]
+        [InlineData("0", "Scion build", "0_Scion_build.json")]
+        [InlineData("63", "x", "63_x.json")]
+        public void BuildFileNameHoldsImageAndNameAndTheListReadsThemBack(string imageId, string name, string file)
+        {
+            Assert.Equal(file, new BuildInfo { ImageId = imageId, Name = name }.FileName);
+            var home = Directory.CreateTempSubdirectory("poemate-tests").FullName;
+            Directory.CreateDirectory(Path.Combine(home, "Documents", "Builds"));
+            File.WriteAllText(Path.Combine(home, "Documents", "Builds", file), "{}");
+            AppHost.Launch(home);
+            var row = Row(name);
+            Assert.Equal((imageId, $"Char{imageId}.png", file), (row.ImageId, row.Image, row.FileName));
+        }
+
+        [Fact]
+        public void LegacyBuildListBecomesOneFilePerBuildAtStart()
+        {
+            var home = Directory.CreateTempSubdirectory("poemate-tests").FullName;
+            var legacy = Path.Combine(home, "Documents", "Builds.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(legacy));
+            File.WriteAllText(legacy, "[{\"Name\":\"Old Jugg\",\"Image\":\"Char10.png\",\"POEURL\":\"" + Url(1, 1, 2101) +
+                "\",\"BanditRewards\":\"100\",\"Manastats\":{\"GearLife\":40}},{\"Name\":\"Witch\",\"Image\":\"Char3.png\",\"POEURL\":\"" + Url(3, 0, 2301) + "\"}]");
+            AppHost.Launch(home);
+            Assert.False(File.Exists(legacy));
+            Assert.Equal(new[] { "10_Old_Jugg.json", "3_Witch.json" }, Files());
+            OpenBuilds();
+            Rows.SelectedItem = Row("Old Jugg");
+            Assert.Equal(("Juggernaut", "100", 40d), (App.skilltree.AscendancyClass, App.skilltree.BanditRewards, App.skilltree.LifeManaESStats.GearLife));
+            Assert.True(Active(2101));
+        }
+
+        [Fact]
+        public void SleepKeepsTheLastStateForTheNextLaunchAndTheFeatureAlertShowsOnce()
+        {
+            var activity = AppHost.Launch();
+            Paste(Url(1, 1, 2101, 3101));
+            AppHost.View<Entry>("SearchEntry").Text = "Life";
+            var graph = App.UI.GraphViewControl;
+            graph.CTX = 120; graph.CTY = -40; graph.ScaleFactor = 2.5f;
+            ActivityHost.Pause(activity);
+            ActivityHost.Stop(activity);
+            var state = Path.Combine(AppHost.Documents, "LastState.json");
+            var older = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(state));
+            older.Remove("LastFeatureUpdateAlertForVersion");
+            File.WriteAllText(state, older.ToString());
+
+            for (int launch = 0; launch < 2; launch++)
+            {
+                activity = AppHost.Launch(AppHost.Home);
+                Assert.Equal("Juggernaut", App.skilltree.AscendancyClass);
+                Assert.True(Active(2101, 3101));
+                Assert.Equal((120f, -40f, 2.5f), (App.UI.GraphViewControl.CTX, App.UI.GraphViewControl.CTY, App.UI.GraphViewControl.ScaleFactor));
+                Assert.Equal("Life", App.UI.SearchText);
+                Assert.Equal(launch == 0 ? new[] { "Feature Update" } : new string[0], activity.PendingAlerts.Select(a => a.Title));
+                ActivityHost.Pause(activity);
+                ActivityHost.Stop(activity);
+            }
         }
     }
 }
