@@ -72,6 +72,7 @@ namespace POEMate
 	}
 
 
+	[PropertyChanged.AddINotifyPropertyChangedInterface]
 	public class InAppProductInfo
 	{
 		public InAppProductInfo(){
