@@ -14,12 +14,14 @@ namespace POEMate
 		string assetdatapath;
 		public AssetsUpdater()
 		{
-			
+			downloader = new BackgroundWorker();
+			downloader.DoWork += DownloadAssetsVersion;
+			downloader.RunWorkerAsync();
 		}
 		public void DownloadAssetsVersion(object sender, DoWorkEventArgs e)		
 		{
 			WebClient w = new WebClient();
-			string json = w.DownloadString("https://assets.example/POEMateAssets.json");
+			string json = w.DownloadString((System.Environment.GetEnvironmentVariable("POEMATE_ASSETS_URL") ?? "https://assets.example/") + "POEMateAssets.json");
 			OnlineAssetVersion = JsonConvert.DeserializeObject<SkillTreeAssetsVersion>(json);
 			SkillTreeAssetsVersion Downloaded = new SkillTreeAssetsVersion();
 			string appdatapath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
@@ -49,7 +51,7 @@ namespace POEMate
 			var datapath = System.IO.Path.Combine(appdatapath,"POEMateAssets.zip");
 			var foldername = appdatapath + "/SkillTreeAssets";
 			WebClient w = new WebClient();
-			w.DownloadFile("https://assets.example/POEMateAssets.zip", datapath);
+			w.DownloadFile((System.Environment.GetEnvironmentVariable("POEMATE_ASSETS_URL") ?? "https://assets.example/") + "POEMateAssets.zip", datapath);
 
 			if(!System.IO.Directory.Exists(foldername))
 				System.IO.Directory.CreateDirectory(foldername);
@@ -69,6 +71,7 @@ namespace POEMate
 			}
 			System.IO.File.Delete(datapath);
 			System.IO.File.WriteAllText(assetdatapath, JsonConvert.SerializeObject(OnlineAssetVersion));
+			SkillTreeAssetsVersion.Downloaded = OnlineAssetVersion.VersionNumeric;
 			App.Reload();
 			App.UISwitch.AssetsUpdateAvailable = false;
 		}
