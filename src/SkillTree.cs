@@ -96,7 +96,11 @@ namespace POEMate
             POEBitmap bitmap = new POEBitmap();
             bitmap.Height = bitmap.Width = 499;
             AscendancyCenter.Clear();
-            Ascendancy2Center.Clear(); AscendancyButtonCenter.Clear(); Ascendancy2ButtonCenter.Clear(); AscendancyButtonRotation.Clear(); Ascendancy2ButtonRotation.Clear();
+            Ascendancy2Center.Clear();
+            AscendancyButtonCenter.Clear();
+            Ascendancy2ButtonCenter.Clear();
+            AscendancyButtonRotation.Clear();
+            Ascendancy2ButtonRotation.Clear();
             List<string> AllAscendancies = new List<string> { "Ascendant", "Ascendant", "Ascendant", "Juggernaut", "Berserker", "Chieftain", "Deadeye", "Raider", "Pathfinder", "Necromancer", "Elementalist", "Occultist",
             "Slayer", "Gladiator", "Champion", "Inquisitor", "Hierophant", "Guardian", "Assassin", "Saboteur", "Trickster", "Warden", "Warlock", "Primalist" };
             foreach (var AscName in SkillNodes.Values.Select(p => p.Ascendancy).Distinct())
