@@ -52,7 +52,7 @@ namespace POEMate.Tests
             App.UISwitch.CurrentBuildName = "";
             Button(App.UI, "Paste").SendClicked();
             var sw = Stopwatch.StartNew();
-            while (App.UISwitch.CurrentBuildName == "" && sw.ElapsedMilliseconds < 5000) Thread.Sleep(20);
+            while (!App.UISwitch.CurrentBuildName.EndsWith(" build") && sw.ElapsedMilliseconds < 5000) Thread.Sleep(20); // ResetTree names the build last
         }
 
         [Fact]
