@@ -334,7 +334,6 @@ namespace Xamarin.Forms
                 if (cells[i].Parent != this) InsertLogical(i, cells[i]);
                 else MoveLogical(cells[i], i);
             }
-            InvalidateMeasure();
         }
 
         static Cell Take(List<Cell> pool, object item)
@@ -363,8 +362,5 @@ namespace Xamarin.Forms
             cell.BindingContext = item;
             return cell;
         }
-
-        protected override SizeRequest OnSizeRequest(double widthConstraint, double heightConstraint) =>
-            new SizeRequest(new Size(double.IsInfinity(widthConstraint) ? 0 : widthConstraint, cells.Sum(c => c.RenderHeight)));
     }
 }

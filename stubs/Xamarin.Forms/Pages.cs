@@ -90,7 +90,7 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness),
-            propertyChanged: (b, o, n) => ((Page)b).ForceLayout());
+            propertyChanged: null);
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
         public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false,
             propertyChanged: (b, o, n) => MessagingCenter.Send((Page)b, BusySetSignalName, (bool)n));
@@ -99,7 +99,6 @@ namespace Xamarin.Forms
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
@@ -148,27 +147,7 @@ namespace Xamarin.Forms
 
         public bool SendBackButtonPressed() => OnBackButtonPressed();
 
-        public void ForceLayout() => UpdateChildrenLayout();
-
-        protected void UpdateChildrenLayout()
-        {
-            if (Width < 0 || Height < 0) return;
-            Thickness p = Padding;
-            LayoutChildren(p.Left, p.Top, Math.Max(0, Width - p.HorizontalThickness), Math.Max(0, Height - p.VerticalThickness));
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void OnSizeAllocated(double width, double height)
-        {
-            base.OnSizeAllocated(width, height);
-            UpdateChildrenLayout();
-        }
-
-        protected virtual void LayoutChildren(double x, double y, double width, double height)
-        {
-            foreach (VisualElement child in LogicalChildren.OfType<VisualElement>().Where(c => c.IsVisible))
-                Xamarin.Forms.Layout.LayoutChildIntoBoundingRegion(child, new Rectangle(x, y, width, height));
-        }
+        protected virtual void LayoutChildren(double x, double y, double width, double height) { }
     }
 
     [ContentProperty("Content")]
@@ -275,11 +254,6 @@ namespace Xamarin.Forms
         {
             if (page == CurrentPage) { PopAsync(false); return; }
             if (Stack.Remove(page)) RemoveLogical(page);
-        }
-
-        protected override void LayoutChildren(double x, double y, double width, double height)
-        {
-            if (CurrentPage != null) Xamarin.Forms.Layout.LayoutChildIntoBoundingRegion(CurrentPage, new Rectangle(x, y, width, height));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Xamarin.Forms
 
     public class Label : View
     {
-        public static readonly BindableProperty TextProperty = Props.Create<Label, string>(nameof(Text), null, changed: (b, o, n) => ((Label)b).InvalidateMeasure());
+        public static readonly BindableProperty TextProperty = Props.Create<Label, string>(nameof(Text), null);
         public static readonly BindableProperty TextColorProperty = Props.Create<Label, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = Props.FontSize<Label>();
         public static readonly BindableProperty FontFamilyProperty = Props.Create<Label, string>(nameof(FontFamily));
@@ -37,8 +37,6 @@ namespace Xamarin.Forms
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
         public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
-
-        protected override SizeRequest OnSizeRequest(double widthConstraint, double heightConstraint) => new SizeRequest(TextSize(Text, FontSize, widthConstraint));
     }
 
     public class Button : View
@@ -73,12 +71,6 @@ namespace Xamarin.Forms
             if (!IsEnabled || (Command != null && !Command.CanExecute(CommandParameter))) return;
             Command?.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override SizeRequest OnSizeRequest(double widthConstraint, double heightConstraint)
-        {
-            Size t = TextSize(Text, FontSize, double.PositiveInfinity);
-            return new SizeRequest(new Size(t.Width + 32, Math.Max(48, t.Height + 20)));
         }
     }
 
@@ -141,9 +133,6 @@ namespace Xamarin.Forms
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-
-        protected override SizeRequest OnSizeRequest(double widthConstraint, double heightConstraint) =>
-            new SizeRequest(new Size(Math.Max(TextSize(Text ?? Placeholder, FontSize, double.PositiveInfinity).Width + 16, 40), FontSize * 1.3 + 24));
     }
 
     public class Entry : InputView
@@ -166,7 +155,7 @@ namespace Xamarin.Forms
 
     public class Image : View
     {
-        public static readonly BindableProperty SourceProperty = Props.Create<Image, ImageSource>(nameof(Source), null, changed: (b, o, n) => ((Image)b).InvalidateMeasure());
+        public static readonly BindableProperty SourceProperty = Props.Create<Image, ImageSource>(nameof(Source), null);
         public static readonly BindableProperty AspectProperty = Props.Create<Image, Aspect>(nameof(Aspect));
 
         [TypeConverter(typeof(ImageSourceConverter))]
@@ -178,7 +167,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ColorProperty = Props.Create<BoxView, Color>(nameof(Color), Color.Default);
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-        protected override SizeRequest OnSizeRequest(double widthConstraint, double heightConstraint) => new SizeRequest(new Size(40, 40));
     }
 
     public class ActivityIndicator : View
@@ -195,7 +183,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ProgressColorProperty = Props.Create<ProgressBar, Color>(nameof(ProgressColor), Color.Default);
         public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
         public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
-        public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
     }
 
     public class ToggledEventArgs : EventArgs
