@@ -83,10 +83,6 @@ namespace Xamarin.Forms.Platform.Android
 
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
     {
-        protected ViewRenderer(AContext context) : base(context)
-        {
-        }
-
         [Obsolete("Use ViewRenderer(Context) instead")]
         protected ViewRenderer() : base(Forms.Context)
         {
@@ -194,27 +190,11 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (element is VisualElement visual && GetRenderer(visual) == null)
             {
-                var renderer = CreateRendererWithContext(visual, context);
-                AttachEffects(visual, renderer, context);
+                CreateRendererWithContext(visual, context);
             }
             foreach (var child in element.LogicalChildren.ToList())
             {
                 RenderTree(child, context);
-            }
-        }
-
-        private static void AttachEffects(VisualElement element, IVisualElementRenderer renderer, AContext context)
-        {
-            if (element.Effects.Count == 0)
-            {
-                return;
-            }
-            var control = renderer == null ? (element is Slider ? new global::Android.Widget.SeekBar(context) : null) : renderer.View is global::Android.Views.ViewGroup g && g.ChildCount > 0 ? g.GetChildAt(0) : renderer.View;
-            foreach (var effect in element.Effects.Select(e => e is RoutingEffect r ? r.Inner : e).OfType<PlatformEffect>())
-            {
-                effect.Container = renderer?.View as global::Android.Views.ViewGroup;
-                effect.Control = control;
-                effect.SendAttached();
             }
         }
     }

@@ -51,7 +51,6 @@ namespace Xamarin.Forms
             {
                 resources = value;
                 OnPropertyChanged();
-                RefreshResources();
             }
         }
 

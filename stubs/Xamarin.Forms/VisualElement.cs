@@ -36,7 +36,6 @@ namespace Xamarin.Forms
 
         ResourceDictionary resources;
         INavigation navigation;
-        Style implicitStyle;
 
         public event EventHandler<FocusEventArgs> Unfocused;
 
@@ -56,7 +55,7 @@ namespace Xamarin.Forms
         public ResourceDictionary Resources
         {
             get => resources ??= new ResourceDictionary();
-            set { resources = value; OnPropertyChanged(); RefreshResources(); }
+            set { resources = value; OnPropertyChanged(); }
         }
 
         internal override ResourceDictionary OwnResources => resources;
@@ -65,21 +64,8 @@ namespace Xamarin.Forms
 
         void StyleChanged(Style oldStyle, Style newStyle)
         {
-            if (oldStyle != null || implicitStyle != null) RemoveStyleValues();
-            implicitStyle = null;
+            if (oldStyle != null) RemoveStyleValues();
             newStyle?.ApplyTo(this);
-        }
-
-        internal void RefreshImplicitStyle()
-        {
-            if (IsSet(StyleProperty)) return;
-            Style found = null;
-            for (Type t = GetType(); t != null && t != typeof(Element) && found == null; t = t.BaseType)
-                if (TryGetResource(t.FullName, out object o) && o is Style s && (t == GetType() || s.ApplyToDerivedTypes)) found = s;
-            if (found == implicitStyle) return;
-            if (implicitStyle != null) RemoveStyleValues();
-            implicitStyle = found;
-            found?.ApplyTo(this);
         }
 
         public void BatchBegin() { }
