@@ -60,7 +60,7 @@ namespace Xamarin.Forms
 
         internal override ResourceDictionary OwnResources => resources;
 
-        public INavigation Navigation => navigation ??= new NavigationProxy(this);
+        public INavigation Navigation => navigation ??= new NavigationProxy();
 
         void StyleChanged(Style oldStyle, Style newStyle)
         {
