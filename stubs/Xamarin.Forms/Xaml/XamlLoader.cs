@@ -17,7 +17,6 @@ namespace Xamarin.Forms.Xaml
     {
         internal const string X2009 = "http://schemas.microsoft.com/winfx/2009/xaml", X2006 = "http://schemas.microsoft.com/winfx/2006/xaml";
         const string FormsNs = "http://xamarin.com/schemas/2014/forms";
-        static readonly string[] IgnoredNs = { "http://schemas.openxmlformats.org/markup-compatibility/2006", "http://xamarin.com/schemas/2014/forms/design" };
         const BindingFlags StaticPublic = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
         static readonly ConcurrentDictionary<string, Type> types = new ConcurrentDictionary<string, Type>();
         static readonly Assembly FormsAsm = typeof(BindableObject).Assembly;
@@ -57,10 +56,7 @@ namespace Xamarin.Forms.Xaml
 
         object Create(XElement e)
         {
-            if (IsX(e.Name.Namespace) && e.Name.LocalName == "Null")
-                return null;
             var type = ResolveType(e.Name.Namespace, e.Name.LocalName, e, XAttr(e, "TypeArguments"));
-            var args = e.Elements().FirstOrDefault(c => IsX(c.Name.Namespace) && c.Name.LocalName == "Arguments");
             HashSet<string> consumed = null;
             object obj;
             if (type.GetConstructor(new[] { typeof(Func<object>) }) is ConstructorInfo tctor)
@@ -70,27 +66,18 @@ namespace Xamarin.Forms.Xaml
                 obj = tctor.Invoke(new object[] { (Func<object>)(() => BuildTemplate(content, ancestors)) });
                 return Build(obj, e, null, true);
             }
-            if (args != null)
-            {
-                var values = args.Elements().Select(Create).ToArray();
-                var ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == values.Length
-                    && c.GetParameters().Zip(values, (p, v) => v == null || p.ParameterType.IsInstanceOfType(v)).All(ok => ok));
-                obj = ctor?.Invoke(values) ?? throw new XamlParseException($"No constructor of {type.FullName} takes the x:Arguments", e);
-            }
-            else if (!e.HasElements && (type == typeof(string) || !string.IsNullOrWhiteSpace(e.Value)) && ContentProperty(type) == null)
+            if (!e.HasElements && (type == typeof(string) || !string.IsNullOrWhiteSpace(e.Value)) && ContentProperty(type) == null)
                 return ConvertString(e.Value.Trim(), type, null, e);
             else if (!type.IsValueType && type.GetConstructor(Type.EmptyTypes) == null)
             {
                 var ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().All(p => FindAttr(e, p.Name) != null))
                     ?? throw new XamlParseException($"No usable constructor for {type.FullName}", e);
                 consumed = new HashSet<string>(ctor.GetParameters().Select(p => FindAttr(e, p.Name).Name.LocalName));
-                obj = ctor.Invoke(ctor.GetParameters().Select(p => Value(FindAttr(e, p.Name).Value, e) is var v && v is string s
-                    ? ConvertString(s, p.ParameterType, null, e) : Coerce(v, p.ParameterType)).ToArray());
+                obj = ctor.Invoke(ctor.GetParameters().Select(p => ConvertString(FindAttr(e, p.Name).Value, p.ParameterType, null, e)).ToArray());
             }
             else
                 obj = Activator.CreateInstance(type);
-            obj = Build(obj, e, consumed, false);
-            return obj is IMarkupExtension me ? me.ProvideValue(null) : obj;
+            return Build(obj, e, consumed, false);
         }
 
         static XAttribute FindAttr(XElement e, string name) =>
@@ -126,7 +113,7 @@ namespace Xamarin.Forms.Xaml
                     SetPropertyElement(obj, pe);
                 foreach (var a in e.Attributes().OrderBy(a => a.Name.LocalName == "Value"))
                 {
-                    if (a.IsNamespaceDeclaration || IgnoredNs.Contains(a.Name.NamespaceName) || consumed?.Contains(a.Name.LocalName) == true)
+                    if (a.IsNamespaceDeclaration || consumed?.Contains(a.Name.LocalName) == true)
                         continue;
                     if (IsX(a.Name.Namespace))
                     {
@@ -138,7 +125,7 @@ namespace Xamarin.Forms.Xaml
                 }
                 foreach (var c in e.Elements())
                 {
-                    if (IgnoredNs.Contains(c.Name.NamespaceName) || (IsX(c.Name.Namespace) && c.Name.LocalName == "Arguments") || c.Name.LocalName.EndsWith(".Resources"))
+                    if (c.Name.LocalName.EndsWith(".Resources"))
                         continue;
                     if (c.Name.LocalName.Contains('.'))
                         SetPropertyElement(obj, c);
@@ -219,22 +206,15 @@ namespace Xamarin.Forms.Xaml
             var value = Create(c);
             var pi = owner == null ? Prop(obj.GetType(), name) : null;
             var cur = pi != null && pi.CanRead ? pi.GetValue(obj) : null;
-            if (cur is ResourceDictionary rd && !(value is ResourceDictionary && pi.CanWrite))
-            {
-                if (value is ResourceDictionary src)
-                    foreach (var kv in src)
-                        rd.Add(kv.Key, kv.Value);
-                else
-                    AddResource(rd, value, c);
-            }
+            if (cur is ResourceDictionary rd && !(value is ResourceDictionary))
+                AddResource(rd, value, c);
             else if (cur == null || value is BindingBase || pi.PropertyType.IsInstanceOfType(value) || !TryAdd(cur, value))
                 SetMember(obj, owner, name, value, c);
         }
 
         void AddResource(ResourceDictionary rd, object value, XElement c)
         {
-            var key = XAttr(c, "Key") ?? (value as Style)?.TargetType.FullName
-                ?? throw new XamlParseException("Resources in a ResourceDictionary need an x:Key", c);
+            var key = XAttr(c, "Key") ?? throw new XamlParseException("Resources in a ResourceDictionary need an x:Key", c);
             rd.Add(key, value);
         }
 
@@ -277,7 +257,6 @@ namespace Xamarin.Forms.Xaml
                 bindable.SetBinding(bp, binding);
                 return;
             }
-            value = Coerce(value, target);
             if (bp != null && obj is BindableObject bo)
                 bo.SetValue(bp, value);
             else if (pi != null && pi.CanWrite)
@@ -347,8 +326,6 @@ namespace Xamarin.Forms.Xaml
 
         object Value(string s, XElement e)
         {
-            if (s.StartsWith("{}"))
-                return s.Substring(2);
             if (!s.StartsWith("{"))
                 return s;
             int i = 0;
@@ -428,27 +405,17 @@ namespace Xamarin.Forms.Xaml
                 ?? throw new XamlParseException($"Undeclared xmlns prefix in {name}", e);
             var local = name.Substring(c + 1);
             string Arg(string key) => (string)(positional ?? named.FirstOrDefault(n => n.Key == key).Value);
-            if (IsX(ns))
-                switch (local)
-                {
-                    case "Null":
-                        return null;
-                    case "Static":
-                        return StaticMember(Arg("Member"), e);
-                    case "Type":
-                        return ResolveTypeName(Arg("TypeName"), e);
-                    case "Reference":
-                        return scope.FindByName(Arg("Name"));
-                }
-            if (ns == FormsNs && (local == "StaticResource" || local == "DynamicResource"))
+            if (IsX(ns) && local == "Static")
+                return StaticMember(Arg("Member"), e);
+            if (ns == FormsNs && local == "StaticResource")
                 return TryFindResource(Arg("Key"), out var res) ? res : throw new XamlParseException($"StaticResource not found for key {Arg("Key")}", e);
-            var type = ResolveType(ns, local, e, null, true);
+            var type = ResolveType(ns, local, e);
             var obj = Activator.CreateInstance(type);
             if (positional != null)
                 SetMember(obj, null, ContentProperty(type) ?? "Path", positional, e);
             foreach (var (key, value) in named)
                 SetMember(obj, null, key, value, e);
-            return obj is IMarkupExtension me ? me.ProvideValue(null) : obj;
+            return obj;
         }
 
         object StaticMember(string s, XElement e)
@@ -471,18 +438,16 @@ namespace Xamarin.Forms.Xaml
             return ResolveType(ns, s.Substring(c + 1), e);
         }
 
-        Type ResolveType(XNamespace ns, string name, XElement e, string typeArgs = null, bool extension = false)
+        Type ResolveType(XNamespace ns, string name, XElement e, string typeArgs = null)
         {
-            var key = $"{callingType.Assembly.FullName}|{ns}|{name}|{extension}";
+            var key = $"{callingType.Assembly.FullName}|{ns}|{name}";
             if (typeArgs == null && types.TryGetValue(key, out var cached))
                 return cached;
             var targs = typeArgs?.Split(',').Select(a => ResolveTypeName(a.Trim(), e)).ToArray();
             var suffix = targs == null ? "" : "`" + targs.Length;
-            var names = extension ? new[] { name + "Extension", name } : new[] { name };
             foreach (var (asm, clrNs) in Candidates(ns.NamespaceName, e))
-                foreach (var n in names)
-                    if (asm.GetType(clrNs + "." + n + suffix) is Type t)
-                        return targs != null ? t.MakeGenericType(targs) : types[key] = t;
+                if (asm.GetType(clrNs + "." + name + suffix) is Type t)
+                    return targs != null ? t.MakeGenericType(targs) : types[key] = t;
             throw new XamlParseException($"Type {name} not found in xmlns {ns.NamespaceName}", e);
         }
 
@@ -492,10 +457,9 @@ namespace Xamarin.Forms.Xaml
                 return new[] { (FormsAsm, "Xamarin.Forms") };
             if (IsX(ns))
                 return new[] { (typeof(object).Assembly, "System") };
-            var prefix = ns.StartsWith("clr-namespace:") ? "clr-namespace:" : ns.StartsWith("using:") ? "using:" : null;
-            if (prefix == null)
+            if (!ns.StartsWith("clr-namespace:"))
                 throw new XamlParseException($"Unknown xmlns {ns}", e);
-            var parts = ns.Substring(prefix.Length).Split(';');
+            var parts = ns.Substring("clr-namespace:".Length).Split(';');
             var asmName = parts.Skip(1).Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("assembly="))?.Substring(9);
             var loaded = AppDomain.CurrentDomain.GetAssemblies();
             var list = new List<Assembly>();
@@ -534,59 +498,19 @@ namespace Xamarin.Forms.Xaml
         {
             if (t == typeof(string) || t == typeof(object))
                 return s;
-            var conv = Converter(member) ?? Converter(Nullable.GetUnderlyingType(t) ?? t);
-            if (conv is System.ComponentModel.TypeConverter tc)
+            if ((Converter(member) ?? Converter(t)) is System.ComponentModel.TypeConverter tc)
                 return tc.ConvertFromInvariantString(s);
-            if (conv != null)
-                return conv.GetType().GetMethod("ConvertFromInvariantString", new[] { typeof(string) }).Invoke(conv, new object[] { s });
-            if (Nullable.GetUnderlyingType(t) is Type u)
-                return string.IsNullOrEmpty(s) ? null : Convert(s, u, null, e);
             if (t == typeof(Type))
                 return ResolveTypeName(s, e);
             if (t.IsEnum)
                 return Enum.Parse(t, s.Replace('|', ','), true);
-            if (t == typeof(double) && member?.Name == "FontSize" && Enum.TryParse<NamedSize>(s, true, out var size))
-                return Device.GetNamedSize(size, member.DeclaringType);
             if (t.IsPrimitive || t == typeof(decimal))
                 return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
-            if (t == typeof(TimeSpan))
-                return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
-            if (t == typeof(Uri))
-                return new Uri(s, UriKind.RelativeOrAbsolute);
-            var n = s.StartsWith(t.Name + ".") ? s.Substring(t.Name.Length + 1) : s;
-            if (t.GetField(n, StaticPublic) is FieldInfo f && t.IsAssignableFrom(f.FieldType))
-                return f.GetValue(null);
-            if (t.GetProperty(n, StaticPublic) is PropertyInfo p && t.IsAssignableFrom(p.PropertyType))
-                return p.GetValue(null);
-            if (Implicit(typeof(string), t) is MethodInfo op)
-                return op.Invoke(null, new object[] { s });
             throw new XamlParseException($"Cannot convert \"{s}\" into {t}", e);
         }
 
-        static object Converter(MemberInfo m)
-        {
-            foreach (var a in m?.GetCustomAttributes(true) ?? new object[0])
-                if (a.GetType().Name == "TypeConverterAttribute" && a.GetType().GetProperty("ConverterTypeName")?.GetValue(a) is string tn && Type.GetType(tn) is Type ct)
-                    return Activator.CreateInstance(ct);
-            return null;
-        }
-
-        static MethodInfo Implicit(Type from, Type to) =>
-            to.GetMethods(StaticPublic).Concat(from.GetMethods(StaticPublic)).FirstOrDefault(m => m.Name == "op_Implicit"
-                && to.IsAssignableFrom(m.ReturnType) && m.GetParameters()[0].ParameterType.IsAssignableFrom(from));
-
-        static object Coerce(object v, Type t)
-        {
-            if (v == null || t.IsInstanceOfType(v))
-                return v;
-            if (Implicit(v.GetType(), t) is MethodInfo op)
-                return op.Invoke(null, new[] { v });
-            var u = Nullable.GetUnderlyingType(t) ?? t;
-            if (v is IConvertible && u.IsEnum)
-                return Enum.ToObject(u, v);
-            if (v is IConvertible && (u.IsPrimitive || u == typeof(decimal) || u == typeof(string)))
-                return System.Convert.ChangeType(v, u, CultureInfo.InvariantCulture);
-            return v;
-        }
+        static object Converter(MemberInfo m) =>
+            m?.GetCustomAttribute<System.ComponentModel.TypeConverterAttribute>(true) is System.ComponentModel.TypeConverterAttribute a && Type.GetType(a.ConverterTypeName) is Type ct
+                ? Activator.CreateInstance(ct) : null;
     }
 }

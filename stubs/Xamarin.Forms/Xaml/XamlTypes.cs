@@ -46,24 +46,6 @@ namespace Xamarin.Forms.Xaml
         }
     }
 
-    [Flags]
-    public enum XamlCompilationOptions
-    {
-        Skip = 1 << 0,
-        Compile = 1 << 1,
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlCompilationAttribute : Attribute
-    {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
-        {
-            XamlCompilationOptions = xamlCompilationOptions;
-        }
-
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
-    }
-
     public class XamlParseException : Exception
     {
         public XamlParseException(string message, IXmlLineInfo xmlInfo, Exception innerException = null)
@@ -73,15 +55,5 @@ namespace Xamarin.Forms.Xaml
         }
 
         public IXmlLineInfo XmlInfo { get; }
-    }
-
-    public interface IMarkupExtension
-    {
-        object ProvideValue(IServiceProvider serviceProvider);
-    }
-
-    public interface IMarkupExtension<out T> : IMarkupExtension
-    {
-        new T ProvideValue(IServiceProvider serviceProvider);
     }
 }
