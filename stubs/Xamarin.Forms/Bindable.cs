@@ -23,8 +23,6 @@ namespace Xamarin.Forms
         public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
         public delegate bool ValidateValueDelegate<in TPropertyType>(BindableObject bindable, TPropertyType value);
 
-        public static readonly object UnsetValue = new object();
-
         internal ValidateValueDelegate Validate;
         internal BindingPropertyChangedDelegate Changed;
         internal BindingPropertyChangingDelegate Changing;
@@ -175,8 +173,6 @@ namespace Xamarin.Forms
             return property.DefaultCreator != null ? GetSlot(property, true).Value : property.DefaultValue;
         }
 
-        public bool IsSet(BindableProperty targetProperty) => slots.TryGetValue(targetProperty, out Slot s) && s.IsSet;
-
         public void SetValue(BindableProperty property, object value)
         {
             if (property == null) throw new ArgumentNullException(nameof(property));
@@ -188,11 +184,6 @@ namespace Xamarin.Forms
 
         internal void SetValueCore(BindableProperty property, object value, How how)
         {
-            if (value == BindableProperty.UnsetValue)
-            {
-                ClearValue(property);
-                return;
-            }
             if (!TypeConversion.TryConvert(value, property.ReturnType, out object converted))
                 throw new ArgumentException($"Value \"{value}\" ({value?.GetType()}) is not assignable to {property.ReturnType} ({property.PropertyName}).");
             if (property.Validate != null && !property.Validate(this, converted))
@@ -219,14 +210,6 @@ namespace Xamarin.Forms
             property.Changed?.Invoke(this, old, converted);
         }
 
-        public void ClearValue(BindableProperty property)
-        {
-            if (property.IsReadOnly) throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
-            ClearCore(property);
-        }
-
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearCore(propertyKey.BindableProperty);
-
         internal void ClearCore(BindableProperty property)
         {
             if (!slots.TryGetValue(property, out Slot s) || !s.IsSet) return;
@@ -241,49 +224,26 @@ namespace Xamarin.Forms
             property.Changed?.Invoke(this, old, def);
         }
 
-        public void SetBinding(BindableProperty targetProperty, BindingBase binding) => SetBindingCore(targetProperty, binding, false);
-
-        internal void SetBindingCore(BindableProperty targetProperty, BindingBase binding, bool fromStyle)
+        public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
             if (targetProperty == null) throw new ArgumentNullException(nameof(targetProperty));
             if (binding == null) throw new ArgumentNullException(nameof(binding));
             Slot s = GetSlot(targetProperty, true);
-            if (fromStyle && (s.Binding != null || (s.IsSet && !s.FromStyle))) return;
             s.Binding?.Unapply();
-            s.Binding = new BindingExpression(this, targetProperty, binding) { FromStyle = fromStyle };
+            s.Binding = new BindingExpression(this, targetProperty, binding);
             s.Binding.Apply();
         }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            Slot s = GetSlot(property, false);
-            if (s?.Binding == null) return;
-            s.Binding.Unapply();
-            s.Binding = null;
-        }
-
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Binding;
 
         internal void RemoveStyleValues()
         {
             foreach (var kv in slots.ToList())
-            {
-                if (kv.Value.Binding != null && kv.Value.Binding.FromStyle) RemoveBinding(kv.Key);
                 if (kv.Value.FromStyle) ClearCore(kv.Key);
-            }
         }
-
-        protected void ApplyBindings() => ApplyBindings(false);
 
         void ApplyBindings(bool skipContext)
         {
             foreach (var kv in slots.Where(k => k.Value.Binding != null).ToList())
                 if (!(skipContext && kv.Key == BindingContextProperty)) kv.Value.Binding?.Apply();
-        }
-
-        protected void UnapplyBindings()
-        {
-            foreach (Slot s in slots.Values) s.Binding?.Unapply();
         }
 
         internal object ContextFor(BindableProperty property) => property == BindingContextProperty ? ParentContext : BindingContext;

@@ -20,8 +20,6 @@ namespace Xamarin.Forms
         internal BindingBase() { }
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object TargetNullValue { get; set; }
-        public object FallbackValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
@@ -44,7 +42,6 @@ namespace Xamarin.Forms
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
         public object Source { get; set; }
-        public string UpdateSourceEventName { get; set; }
     }
 
     internal sealed class BindingExpression
@@ -62,7 +59,6 @@ namespace Xamarin.Forms
         readonly List<(INotifyPropertyChanged Source, int Part)> subscribed = new List<(INotifyPropertyChanged, int)>();
         bool writing;
         public readonly BindingBase Binding;
-        public bool FromStyle;
 
         public BindingExpression(BindableObject target, BindableProperty property, BindingBase binding)
         {
@@ -147,8 +143,6 @@ namespace Xamarin.Forms
                 for (Type t = type; t != null && m == null; t = t.BaseType)
                     m = t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                         .FirstOrDefault(p => p.Name == name && p.GetIndexParameters().Length == 0 && p.CanRead);
-                if (m == null && type.IsInterface)
-                    m = type.GetInterfaces().Select(t => t.GetProperty(name)).FirstOrDefault(p => p != null);
                 m ??= type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
                 cache[(type, name)] = m;
                 return m;
@@ -161,7 +155,6 @@ namespace Xamarin.Forms
         {
             key = null;
             indexer = null;
-            if (obj is Array || obj is IList) return int.TryParse(index, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) && (key = i) != null;
             foreach (var p in obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var ps = p.GetIndexParameters();
@@ -183,9 +176,7 @@ namespace Xamarin.Forms
                     return true;
                 }
                 if (!TryIndex(obj, part.Index, out var indexer, out object key)) return false;
-                if (indexer != null) value = indexer.GetValue(obj, new[] { key });
-                else if (obj is Array a) value = a.GetValue((int)key);
-                else value = ((IList)obj)[(int)key];
+                value = indexer.GetValue(obj, new[] { key });
                 return true;
             }
             catch (Exception e) when (e is TargetInvocationException || e is ArgumentException || e is KeyNotFoundException || e is IndexOutOfRangeException)
@@ -198,11 +189,9 @@ namespace Xamarin.Forms
 
         object ToTarget(object value)
         {
-            if (value == Unresolved) return Binding.FallbackValue != null && TypeConversion.TryConvert(Binding.FallbackValue, property.ReturnType, out var f) ? f : Default;
+            if (value == Unresolved) return Default;
             if (Binding is Binding b && b.Converter != null)
                 value = b.Converter.Convert(value, property.ReturnType, b.ConverterParameter, CultureInfo.CurrentUICulture);
-            if (value == BindableProperty.UnsetValue) return Binding.FallbackValue ?? Default;
-            if (value == null && Binding.TargetNullValue != null) value = Binding.TargetNullValue;
             if (Binding.StringFormat != null && value != null) value = string.Format(CultureInfo.CurrentCulture, Binding.StringFormat, value);
             return TypeConversion.TryConvert(value, property.ReturnType, out object converted) ? converted : Default;
         }
@@ -218,24 +207,12 @@ namespace Xamarin.Forms
             object value = target.GetValue(property);
             try
             {
-                if (last.Index == null)
-                {
-                    var m = Find(owner.GetType(), last.Name);
-                    if (m == null || (m is PropertyInfo p && !p.CanWrite) || (m is FieldInfo f && f.IsInitOnly)) return;
-                    if (!Back(ref value, MemberType(m))) return;
-                    writing = true;
-                    if (m is PropertyInfo pi) pi.SetValue(owner, value);
-                    else ((FieldInfo)m).SetValue(owner, value);
-                }
-                else if (TryIndex(owner, last.Index, out var indexer, out object key))
-                {
-                    Type t = indexer?.PropertyType ?? (owner is Array arr ? arr.GetType().GetElementType() : typeof(object));
-                    if (!Back(ref value, t)) return;
-                    writing = true;
-                    if (indexer != null) indexer.SetValue(owner, value, new[] { key });
-                    else if (owner is Array a) a.SetValue(value, (int)key);
-                    else ((IList)owner)[(int)key] = value;
-                }
+                var m = last.Index == null ? Find(owner.GetType(), last.Name) : null;
+                if (m == null || (m is PropertyInfo p && !p.CanWrite) || (m is FieldInfo f && f.IsInitOnly)) return;
+                if (!Back(ref value, MemberType(m))) return;
+                writing = true;
+                if (m is PropertyInfo pi) pi.SetValue(owner, value);
+                else ((FieldInfo)m).SetValue(owner, value);
             }
             finally
             {
@@ -276,8 +253,6 @@ namespace Xamarin.Forms
                 s = s.Trim();
                 bool ok;
                 if (u == typeof(bool)) { ok = bool.TryParse(s, out bool bv); result = bv; return ok; }
-                if (u == typeof(char)) { result = s.Length == 1 ? s[0] : '\0'; return s.Length == 1; }
-                if (u == typeof(decimal)) { ok = decimal.TryParse(s, NumberStyles.Float, inv, out decimal dv); result = dv; return ok; }
                 if (u == typeof(double) || u == typeof(float))
                 {
                     ok = double.TryParse(s, NumberStyles.Float, inv, out double d);
