@@ -86,11 +86,7 @@ namespace Android.Util
         private static string F(string format, object[] args) => args == null || args.Length == 0 ? format : string.Format(format, args);
 
         public static int Verbose(string tag, string format, params object[] args) => WriteLine(LogPriority.Verbose, tag, F(format, args));
-        public static int Debug(string tag, string format, params object[] args) => WriteLine(LogPriority.Debug, tag, F(format, args));
-        public static int Info(string tag, string format, params object[] args) => WriteLine(LogPriority.Info, tag, F(format, args));
         public static int Warn(string tag, string format, params object[] args) => WriteLine(LogPriority.Warn, tag, F(format, args));
-        public static int Error(string tag, string format, params object[] args) => WriteLine(LogPriority.Error, tag, F(format, args));
-        public static int Wtf(string tag, string format, params object[] args) => WriteLine(LogPriority.Assert, tag, F(format, args));
     }
 }
 
@@ -108,16 +104,6 @@ namespace Android.Content.Res
                 throw new Java.IO.FileNotFoundException(fileName);
             }
             return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-        }
-
-        public string[] List(string path)
-        {
-            var dir = Path.Combine(Root, path ?? "");
-            if (!Directory.Exists(dir))
-            {
-                return new string[0];
-            }
-            return Directory.EnumerateFileSystemEntries(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
         }
     }
 
@@ -176,7 +162,6 @@ namespace Android.Content
     public class Context : Java.Lang.Object
     {
         public const string ClipboardService = "clipboard";
-        public const string WindowService = "window";
         private static readonly ContentResolver resolver = new ContentResolver();
 
         public virtual Resources Resources => Resources.System;
@@ -185,14 +170,11 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver => resolver;
 
-        public virtual Context ApplicationContext => Android.App.Application.Context;
-
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
             {
                 case ClipboardService: return Android.App.ActivityHost.Clipboard;
-                case WindowService: return (Java.Lang.Object)Android.App.ActivityHost.WindowManager;
                 default: return null;
             }
         }
@@ -237,8 +219,6 @@ namespace Android.Content
     {
         public ClipData PrimaryClip { get; set; }
 
-        public bool HasPrimaryClip => PrimaryClip != null;
-
         public string Text
         {
             get => PrimaryClip != null && PrimaryClip.ItemCount > 0 ? PrimaryClip.GetItemAt(0).Text : null;
@@ -270,7 +250,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Icon { get; set; }
-        public string RoundIcon { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
@@ -291,17 +270,7 @@ namespace Android.App
     {
         public ActivityState State { get; internal set; }
 
-        public Window Window { get; } = new Window();
-
-        public IWindowManager WindowManager => ActivityHost.WindowManager;
-
-        public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
-
-        public bool IsFinishing { get; private set; }
-
         public void RunOnUiThread(Action action) => action();
-
-        public virtual void Finish() => IsFinishing = true;
 
         protected internal virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -339,7 +308,6 @@ namespace Android.App
 
         public static Activity Current { get; private set; }
         public static ClipboardManager Clipboard { get; } = new ClipboardManager();
-        public static IWindowManager WindowManager { get; } = new WindowManagerImpl();
         public static string DeviceId { get; set; } = "5e3c0f9a7d21b846";
         public static int NavigationBarHeight { get; set; } = 96;
 
@@ -434,9 +402,5 @@ namespace Android.App
             }
         }
 
-        private class WindowManagerImpl : Java.Lang.Object, IWindowManager
-        {
-            public Display DefaultDisplay { get; } = new Display();
-        }
     }
 }

@@ -22,67 +22,16 @@ namespace Android.Graphics
             argb = (a & 255) << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255);
         }
 
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
-
         public int ToArgb() => argb;
 
         public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
 
         public static Color Transparent => new Color(0);
-        public static Color Black => new Color(0, 0, 0);
-        public static Color White => new Color(255, 255, 255);
-    }
-
-    public class Rect : Java.Lang.Object
-    {
-        public int Left, Top, Right, Bottom;
-
-        public Rect()
-        {
-        }
-
-        public Rect(int left, int top, int right, int bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-
-        public int Width() => Right - Left;
-        public int Height() => Bottom - Top;
     }
 
     public class RectF : Java.Lang.Object
     {
         public float Left, Top, Right, Bottom;
-
-        public RectF()
-        {
-        }
-
-        public RectF(float left, float top, float right, float bottom)
-        {
-            Set(left, top, right, bottom);
-        }
-
-        public void Set(float left, float top, float right, float bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-
-        public float Width() => Right - Left;
-        public float Height() => Bottom - Top;
-        public float CenterX() => (Left + Right) / 2;
-        public float CenterY() => (Top + Bottom) / 2;
-        public bool Contains(float x, float y) => Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom;
     }
 
     public class PorterDuff : Java.Lang.Object
@@ -106,8 +55,6 @@ namespace Android.Graphics
 
         public int Width { get; }
         public int Height { get; }
-        public int ByteCount => rgba.Length;
-        public bool IsRecycled { get; private set; }
 
         public void CopyPixelsToBuffer(Java.Nio.Buffer dst)
         {
@@ -117,8 +64,6 @@ namespace Android.Graphics
             }
             ((Java.Nio.ByteBuffer)dst).Put(rgba);
         }
-
-        public void Recycle() => IsRecycled = true;
     }
 
     public static class BitmapFactory
@@ -126,14 +71,9 @@ namespace Android.Graphics
         public class Options : Java.Lang.Object
         {
             public bool InScaled { get; set; } = true;
-            public bool InJustDecodeBounds { get; set; }
-            public int OutWidth { get; set; }
-            public int OutHeight { get; set; }
         }
 
-        public static Bitmap DecodeStream(Stream stream) => DecodeStream(stream, null, null);
-
-        public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
+        public static Bitmap DecodeStream(Stream stream)
         {
             if (stream == null)
             {
@@ -147,15 +87,6 @@ namespace Android.Graphics
             catch (Exception)
             {
                 return null;
-            }
-            if (opts != null)
-            {
-                opts.OutWidth = image.Width;
-                opts.OutHeight = image.Height;
-                if (opts.InJustDecodeBounds)
-                {
-                    return null;
-                }
             }
             var data = image.Data;
             for (var i = 0; i < data.Length; i += 4)
@@ -187,9 +118,6 @@ namespace Android.Graphics
 
         public string Asset { get; }
         public TypefaceStyle Style { get; }
-
-        public static Typeface Default { get; } = new Typeface(null, TypefaceStyle.Normal);
-        public static Typeface DefaultBold { get; } = new Typeface(null, TypefaceStyle.Bold);
 
         public static Typeface CreateFromAsset(AssetManager mgr, string path)
         {
@@ -252,8 +180,6 @@ namespace Android.Widget
         {
         }
 
-        public int Max { get; set; } = 100;
-        public int Progress { get; set; }
         public Drawable ProgressDrawable { get; set; }
         public Drawable IndeterminateDrawable { get; set; }
         public ColorStateList ThumbTintList { get; set; }

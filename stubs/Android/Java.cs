@@ -5,8 +5,6 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose()
         {
         }
@@ -67,8 +65,6 @@ namespace Java.Nio
 
         public abstract int Capacity();
 
-        public int Position() => position;
-
         public int Remaining() => Capacity() - position;
 
         public Buffer Rewind()
@@ -90,13 +86,6 @@ namespace Java.Nio
         public static ByteBuffer Allocate(int capacity) => new ByteBuffer(capacity);
 
         public override int Capacity() => data.Length;
-
-        public byte[] Array() => data;
-
-        public ByteBuffer Put(byte b)
-        {
-            return Put(new[] { b });
-        }
 
         public ByteBuffer Put(byte[] src)
         {

@@ -38,14 +38,11 @@ namespace Android.Views
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> 8;
         public int PointerCount => xs.Length;
-        public float RawX => xs[0];
-        public float RawY => ys[0];
 
         public float GetX() => xs[0];
         public float GetY() => ys[0];
         public float GetX(int pointerIndex) => xs[pointerIndex];
         public float GetY(int pointerIndex) => ys[pointerIndex];
-        public int GetPointerId(int pointerIndex) => pointerIndex;
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState)
         {
@@ -62,10 +59,6 @@ namespace Android.Views
         }
 
         public static MotionEvent Obtain(MotionEvent other) => Obtain(other.DownTime, other.EventTime, other.Action, other.xs, other.ys, other.MetaState);
-
-        public void Recycle()
-        {
-        }
     }
 
     public interface IViewParent
@@ -184,48 +177,6 @@ namespace Android.Views
         public SurfaceView(Context context) : base(context)
         {
         }
-    }
-
-    [Flags]
-    public enum WindowManagerFlags
-    {
-        KeepScreenOn = 128, LayoutNoLimits = 512, Fullscreen = 1024, ForceNotFullscreen = 2048,
-        TranslucentStatus = 67108864, TranslucentNavigation = 134217728, DrawsSystemBarBackgrounds = int.MinValue
-    }
-
-    public class Window : Java.Lang.Object
-    {
-        public WindowManagerFlags Flags { get; private set; }
-
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-    }
-
-    public class Display : Java.Lang.Object
-    {
-        public void GetMetrics(DisplayMetrics outMetrics) => Copy(outMetrics);
-
-        public void GetRealMetrics(DisplayMetrics outMetrics) => Copy(outMetrics);
-
-        private static void Copy(DisplayMetrics m)
-        {
-            var c = DisplayMetrics.Current();
-            m.WidthPixels = c.WidthPixels;
-            m.HeightPixels = c.HeightPixels;
-            m.Density = c.Density;
-            m.ScaledDensity = c.ScaledDensity;
-            m.DensityDpi = c.DensityDpi;
-            m.Xdpi = c.Xdpi;
-            m.Ydpi = c.Ydpi;
-        }
-    }
-
-    public interface IWindowManager
-    {
-        Display DefaultDisplay { get; }
     }
 
     public class GestureDetector : Java.Lang.Object
