@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init/Context, FormsAppCompatActivity, exported renderers and effects, alerts for the host to answer.
+// Stand-in for Xamarin.Forms.Platform.Android: Forms.Init/Context, FormsAppCompatActivity, exported renderers, alerts for the host to answer.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Stand-in for Android.Views: views with touch dispatch, MotionEvent, GestureDetector, ScaleGestureDetector, Window and Display.
+// Stand-in for Android.Views: views with touch dispatch, MotionEvent, GestureDetector, ScaleGestureDetector.
 using System;
 using System.Collections.Generic;
 using Android.Content;

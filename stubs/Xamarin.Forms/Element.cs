@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: the element tree (parents, logical children, name scopes, resources, styles, effects).
+// Stand-in for Xamarin.Forms: the element tree (parents, logical children, name scopes, resources, styles).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: layouts (Layout, Layout<T>, ContentView, Frame, ScrollView, StackLayout, Grid, AbsoluteLayout) with plain arithmetic layout.
+// Stand-in for Xamarin.Forms: layouts (Layout, Layout<T>, ContentView, Frame, ScrollView, StackLayout, Grid, AbsoluteLayout), their children and attached properties; no measuring.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: pages, modal and stack navigation, and alerts handed to the platform through MessagingCenter.
+// Stand-in for Xamarin.Forms: pages, modal navigation, and alerts handed to the platform through MessagingCenter.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

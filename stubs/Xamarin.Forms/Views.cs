@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: the controls (Label, Button, ImageButton, Entry, Image, BoxView, ActivityIndicator, ProgressBar, Switch, Slider, WebView) and image sources.
+// Stand-in for Xamarin.Forms: the controls (Label, Button, Entry, Image, ActivityIndicator, ProgressBar, WebView) and image sources.
 using System;
 using System.ComponentModel;
 using System.Windows.Input;

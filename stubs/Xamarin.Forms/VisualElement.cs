@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: visual elements, views, focus, bounds set by Layout(), gestures and animations that finish at once.
+// Stand-in for Xamarin.Forms: visual elements, views, bounds set by Layout(), gestures.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
