@@ -1,4 +1,4 @@
-// Stand-in for NControl: a Xamarin.Forms view drawn through an NGraphics canvas (here nothing is drawn).
+// Stand-in for NControl: a Xamarin.Forms view drawn through an NGraphics canvas (here nothing is drawn), and NFont.
 namespace NControl.Abstractions
 {
     public class NControlView : global::Xamarin.Forms.ContentView
@@ -17,13 +17,5 @@ namespace Xamarin.Forms.NControl.Abstractions
 {
     public class NFont
     {
-        public NFont(string name, double size)
-        {
-            Name = name;
-            Size = size;
-        }
-
-        public string Name { get; set; }
-        public double Size { get; set; }
     }
 }
