@@ -9,25 +9,20 @@ namespace Android.BillingClient.Api
 {
     public enum BillingResponseCode
     {
-        ServiceDisconnected = -1, Ok = 0, UserCancelled = 1, ServiceUnavailable = 2, BillingUnavailable = 3, ItemUnavailable = 4,
-        DeveloperError = 5, Error = 6, ItemAlreadyOwned = 7, ItemNotOwned = 8
+        Ok = 0, UserCancelled = 1
     }
 
     public enum PurchaseState
     {
-        UnspecifiedState = 0, Purchased = 1, Pending = 2
+        Purchased = 1
     }
 
     public class BillingResult : Java.Lang.Object
     {
-        internal BillingResult(BillingResponseCode code, string message = "")
-        {
-            ResponseCode = code;
-            DebugMessage = message;
-        }
+        internal BillingResult(BillingResponseCode code) => ResponseCode = code;
 
         public BillingResponseCode ResponseCode { get; }
-        public string DebugMessage { get; }
+        public string DebugMessage => "";
     }
 
     public class SkuDetails : Java.Lang.Object
@@ -49,7 +44,6 @@ namespace Android.BillingClient.Api
     public class SkuDetailsParams : Java.Lang.Object
     {
         public IList<string> SkusList { get; private set; }
-        public string SkuType { get; private set; }
 
         public static Builder NewBuilder() => new Builder();
 
@@ -58,7 +52,7 @@ namespace Android.BillingClient.Api
             readonly SkuDetailsParams p = new SkuDetailsParams();
 
             public Builder SetSkusList(IList<string> skus) { p.SkusList = skus; return this; }
-            public Builder SetType(string type) { p.SkuType = type; return this; }
+            public Builder SetType(string type) => this;
             public SkuDetailsParams Build() => p;
         }
     }
@@ -102,7 +96,6 @@ namespace Android.BillingClient.Api
     public interface IBillingClientStateListener
     {
         void OnBillingSetupFinished(BillingResult result);
-        void OnBillingServiceDisconnected();
     }
 
     public class BillingClient : Java.Lang.Object
@@ -116,7 +109,7 @@ namespace Android.BillingClient.Api
         }
 
         // The store's product list, as the Play Console would hold it.
-        public static Dictionary<string, SkuDetails> Catalog { get; } = new Dictionary<string, SkuDetails>
+        static readonly Dictionary<string, SkuDetails> Catalog = new Dictionary<string, SkuDetails>
         {
             ["POEMateSupporterPack"] = new SkuDetails("POEMateSupporterPack", "$2.99")
         };
@@ -137,7 +130,7 @@ namespace Android.BillingClient.Api
             lock (purchased) return purchased.Contains(sku);
         }
 
-        static readonly BillingResult Disconnected = new BillingResult(BillingResponseCode.ServiceDisconnected, "Billing service is not connected.");
+        static BillingResult Ok => new BillingResult(BillingResponseCode.Ok);
 
         public bool IsReady { get; private set; }
 
@@ -146,41 +139,28 @@ namespace Android.BillingClient.Api
         public void StartConnection(IBillingClientStateListener stateListener)
         {
             IsReady = true;
-            stateListener?.OnBillingSetupFinished(new BillingResult(BillingResponseCode.Ok));
+            stateListener.OnBillingSetupFinished(Ok);
         }
 
-        public Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams skuParams)
-        {
-            var found = (skuParams.SkusList ?? new List<string>()).Where(Catalog.ContainsKey).Select(s => Catalog[s]).ToList();
-            return Task.FromResult(IsReady ? new QuerySkuDetailsResult(new BillingResult(BillingResponseCode.Ok), found) : new QuerySkuDetailsResult(Disconnected, null));
-        }
+        public Task<QuerySkuDetailsResult> QuerySkuDetailsAsync(SkuDetailsParams skuParams) =>
+            Task.FromResult(new QuerySkuDetailsResult(Ok, skuParams.SkusList.Where(Catalog.ContainsKey).Select(s => Catalog[s]).ToList()));
 
-        public Task<QueryPurchasesResult> QueryPurchasesAsync(string skuType)
-        {
-            var owned = Catalog.Keys.Where(IsPurchased).Select(s => new Purchase(s)).ToList();
-            return Task.FromResult(IsReady ? new QueryPurchasesResult(new BillingResult(BillingResponseCode.Ok), owned) : new QueryPurchasesResult(Disconnected, new List<Purchase>()));
-        }
+        public Task<QueryPurchasesResult> QueryPurchasesAsync(string skuType) =>
+            Task.FromResult(new QueryPurchasesResult(Ok, Catalog.Keys.Where(IsPurchased).Select(s => new Purchase(s)).ToList()));
 
+        // Only products from QuerySkuDetailsAsync reach here: bought if a test marked them, else the user cancels.
         public BillingResult LaunchBillingFlow(Activity activity, BillingFlowParams flowParams)
         {
-            var sku = flowParams.SkuDetails?.Sku;
-            if (!IsReady)
-            {
-                return Disconnected;
-            }
-            if (sku == null || !Catalog.ContainsKey(sku))
-            {
-                return new BillingResult(BillingResponseCode.ItemUnavailable, "The requested product is not available for purchase.");
-            }
+            var sku = flowParams.SkuDetails.Sku;
             if (IsPurchased(sku))
             {
-                listener?.OnPurchasesUpdated(new BillingResult(BillingResponseCode.Ok), new List<Purchase> { new Purchase(sku) });
+                listener.OnPurchasesUpdated(Ok, new List<Purchase> { new Purchase(sku) });
             }
             else
             {
-                listener?.OnPurchasesUpdated(new BillingResult(BillingResponseCode.UserCancelled, "User canceled the purchase flow."), null);
+                listener.OnPurchasesUpdated(new BillingResult(BillingResponseCode.UserCancelled), null);
             }
-            return new BillingResult(BillingResponseCode.Ok);
+            return Ok;
         }
 
         public class Builder : Java.Lang.Object
