@@ -1,4 +1,4 @@
-// Stand-in for zlib.net's ZOutputStream: inflates the zlib data written into it, handing on to System.IO.Compression.ZLibStream.
+// Stand-in for zlib.net's ZOutputStream: inflates the zlib data written into it when finished, handing on to System.IO.Compression.ZLibStream.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -9,7 +9,6 @@ namespace zlib
     {
         private readonly Stream output;
         private readonly MemoryStream input = new MemoryStream();
-        private bool finished;
 
         public ZOutputStream(Stream output)
         {
@@ -18,9 +17,9 @@ namespace zlib
 
         public override bool CanRead => false;
         public override bool CanSeek => false;
-        public override bool CanWrite => !finished;
-        public override long Length => input.Length;
-        public override long Position { get => input.Length; set => throw new NotSupportedException(); }
+        public override bool CanWrite => true;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
@@ -29,23 +28,11 @@ namespace zlib
 
         public virtual void finish()
         {
-            if (finished)
-            {
-                return;
-            }
-            finished = true;
             input.Position = 0;
-            using (var z = new ZLibStream(input, CompressionMode.Decompress, true))
+            using (var z = new ZLibStream(input, CompressionMode.Decompress))
             {
                 z.CopyTo(output);
             }
-            output.Flush();
-        }
-
-        public override void Close()
-        {
-            finish();
-            base.Close();
         }
 
         public override void Flush()
