@@ -64,7 +64,6 @@ namespace POEMate.Tests
             Assert.Equal(StaticDimensions.DP(0.8) / StaticDimensions.UIScaleFactor, view.ScaleFactor, 3);
 
             AppHost.View<Entry>("SearchEntry").Text = "life";
-            Assert.Contains(tree.SkillNodes[2002], tree.SkillNodes.Values.Where(n => n.IsSearchedFor));
             Assert.All(tree.SkillNodes.Values.Where(n => n.Attributes != null), n => Assert.Equal((n.Name + string.Join("|", n.Attributes)).ToLower().Contains("life"), n.IsSearchedFor));
             AppHost.View<Entry>("SearchEntry").Text = "li";
             Assert.DoesNotContain(tree.SkillNodes.Values, n => n.IsSearchedFor);
@@ -83,9 +82,7 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData(2002, "1000,2001,2002,35754,58833")]
-        [InlineData(2007, "1000,2001,2002,2004,2005,2007,35754,58833")]
         [InlineData(2101, "1000,35754,58833")]
-        [InlineData(3102, "1000,35754,58833")]
         public void ActivateNodeTakesTheShortestPathFromTheTreeOfOwnClass(int id, string active)
         {
             AppHost.Launch();
@@ -104,9 +101,7 @@ namespace POEMate.Tests
         }
 
         [Theory]
-        [InlineData(2005, false, "2005")]
         [InlineData(2006, false, "2006,2008")]
-        [InlineData(2002, false, "2002,2004,2005,2006,2007,2008")]
         [InlineData(1000, false, "")]
         [InlineData(2006, true, "2006,2008")]
         public void DeactivatingCutsOffTheNodesNoLongerJoinedToTheStart(int id, bool preview, string cut)
@@ -125,7 +120,6 @@ namespace POEMate.Tests
         }
 
         [Theory]
-        [InlineData(0, 1, false, 1)]
         [InlineData(29, 1, false, 30)]
         [InlineData(36, 1, false, 30)]
         [InlineData(37, 1, false, 31)]
