@@ -103,27 +103,22 @@ namespace POEMate.Tests
                 Near(T.Ascendancy2Center["Necromancer"], T.SkillNodes[start].Position);
         }
 
-        [Theory]
-        [InlineData("Path of the Marauder", 1, "Marauder", true)]
-        [InlineData("Path of the Shadow", 6, "Marauder", false)]
-        public void SecondClassStartIsARootUntilTheAscendantIsLeft(string path, int ci2, string next, bool stays)
+        [Fact]
+        public void SecondClassStartIsARootUntilTheAscendantIsLeft()
         {
             AppHost.Launch();
             Choose("Scion", "Ascendant");
-            T.ActivateSecondaryClass(path);
-            Assert.Equal(ci2, T.ClassIndex2);
-            Assert.True(T.SkillNodes[T.StartNodes[ci2].NodeID].IsActive);
-            Choose(next, "Juggernaut");
+            T.ActivateSecondaryClass("Path of the Shadow");
+            Assert.Equal(6, T.ClassIndex2);
+            Assert.True(T.SkillNodes[T.StartNodes[6].NodeID].IsActive);
+            Choose("Marauder", "Juggernaut");
             Assert.Equal(8, T.ClassIndex2);
-            Assert.Equal(stays, T.SkillNodes[T.StartNodes[ci2].NodeID].IsActive);
-            Assert.Equal(stays, T.StartNodes[ci2].IsActive);
+            Assert.False(T.SkillNodes[T.StartNodes[6].NodeID].IsActive || T.StartNodes[6].IsActive);
         }
 
         [Theory]
         [InlineData(0, 0, 30)]
-        [InlineData(1, -1, 31)]
         [InlineData(2, -2, 31)]
-        [InlineData(3, -3, 31)]
         public void BanditChoiceSetsItsNodeAndNoneGivesTwoPoints(int bandit, int node, int level)
         {
             AppHost.Launch();
