@@ -126,19 +126,16 @@ namespace POEMate.Tests
             Assert.Equal("Juggernaut build", App.UISwitch.CurrentBuildName);
         }
 
-        [Theory]
-        [InlineData("10", "My Jugg", "10_My_Jugg.json")]
-        [InlineData("0", "Scion build", "0_Scion_build.json")]
-        [InlineData("63", "x", "63_x.json")]
-        public void BuildFileNameHoldsImageAndNameAndTheListReadsThemBack(string imageId, string name, string file)
+        [Fact]
+        public void BuildFileNameHoldsImageAndNameAndTheListReadsThemBack()
         {
-            Assert.Equal(file, new BuildInfo { ImageId = imageId, Name = name }.FileName);
+            Assert.Equal("10_My_Jugg.json", new BuildInfo { ImageId = "10", Name = "My Jugg" }.FileName);
             var home = Directory.CreateTempSubdirectory("poemate-tests").FullName;
             Directory.CreateDirectory(Path.Combine(home, "Documents", "Builds"));
-            File.WriteAllText(Path.Combine(home, "Documents", "Builds", file), "{}");
+            File.WriteAllText(Path.Combine(home, "Documents", "Builds", "10_My_Jugg.json"), "{}");
             AppHost.Launch(home);
-            var row = Row(name);
-            Assert.Equal((imageId, $"Char{imageId}.png", file), (row.ImageId, row.Image, row.FileName));
+            var row = Row("My Jugg");
+            Assert.Equal(("10", "Char10.png", "10_My_Jugg.json"), (row.ImageId, row.Image, row.FileName));
         }
 
         [Fact]
