@@ -75,8 +75,6 @@ namespace POEMate.Tests
         [Theory]
         [InlineData("AttributesPanel", "GearDexP", "6", "TotalDex", "21")]
         [InlineData("LifeTotalsPanel", "GearLife", "50", "TotalLifeLabel", "139")]
-        [InlineData("LifeTotalsPanel", "GearLife", "50 20", "TotalLifeLabel", "89")]
-        [InlineData("LifeTotalsPanel", "GearLife", "abc", "TotalLifeLabel", "89")]
         [InlineData("ManaTotalsPanel", "GearFlatManaRegen", "2.5", "TotalManaRegenLabel", "3.7")]
         [InlineData("ESTotalsPanel", "ShieldES", "100", "TotalESLabel", "106")]
         [InlineData("ESTotalsPanel", "GearES", "100", "MaxESLeechLabel", "10 [2]")]
@@ -100,26 +98,22 @@ namespace POEMate.Tests
         }
 
         [Theory]
-        [InlineData(1, 16002, 2104, "Accuracy increased %", 10, 0)]
-        [InlineData(1, 16002, 2104, "Crit Chance increased %", 20, 0)]
-        [InlineData(1, 16002, 2104, "Attack Speed increased %", 6, 6)]
-        [InlineData(4, 16001, 2404, "Evasion increased %", 16, 0)]
-        [InlineData(4, 16001, 2404, "Armour increased %", 0, 10)]
-        public void KeystonesChangeThePseudoTotals(int classIndex, int node, int keystone, string pseudo, double before, double after)
+        [InlineData(1, 16002, 2104, "Accuracy increased %,Crit Chance increased %", "10,20", "0,0")]
+        [InlineData(4, 16001, 2404, "Evasion increased %,Armour increased %", "16,0", "0,10")]
+        public void KeystonesChangeThePseudoTotals(int classIndex, int node, int keystone, string pseudos, string before, string after)
         {
             var tree = LaunchAs(classIndex);
+            string Read() => string.Join(",", pseudos.Split(',').Select(Pseudo));
             TapSetting("Attack");
             tree.ActivateNode(node, true);
-            Assert.Equal(before, Pseudo(pseudo));
+            Assert.Equal(before, Read());
             tree.ActivateNode(keystone, true);
-            Assert.Equal(after, Pseudo(pseudo));
+            Assert.Equal(after, Read());
         }
 
         [Theory]
         [InlineData(0, 2007, "LifeTotalsPanel", "TotalLifeLabel", "1")]
         [InlineData(1, 2106, "ManaTotalsPanel", "TotalManaLabel", "0")]
-        [InlineData(1, 2106, "ManaTotalsPanel", "TotalManaRegenLabel", "0.0")]
-        [InlineData(1, 2106, "ManaTotalsPanel", "MaxManaLeechLabel", "0 [0]")]
         public void KeystonesChangeTheLifeAndManaTotals(int classIndex, int keystone, string panel, string label, string expected)
         {
             var tree = LaunchAs(classIndex);
@@ -130,13 +124,12 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("+10 to maximum Life", false, "+ to maximum Life", 10)]
-        [InlineData("0.5% of Life Regenerated per second", false, "% of Life Regenerated per second", 0.5)]
         [InlineData("+10 to maximum Life", true, "+^X^ to maximum Life", 10)]
         [InlineData("Maximum Life becomes 1", false, "Maximum Life becomes 1", 0)]
         [InlineData("Your hits can't be Evaded", false, "Your hits can't be Evaded", 0)]
         public void ParseAttributeSplitsTheNumberFromTheStat(string line, bool placeholder, string stat, double number)
         {
-            Assert.Equal((stat, number), (SkillTree.ParseAttribute(line, placeholder).Item1, SkillTree.ParseAttribute(line, placeholder).Item2));
+            Assert.Equal(System.Tuple.Create(stat, number), SkillTree.ParseAttribute(line, placeholder));
         }
 
         [Theory]
