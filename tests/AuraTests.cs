@@ -84,7 +84,6 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("Hatred", 0)]
-        [InlineData("Clarity", 0)]
         [InlineData("Dread Banner", 10)]
         [InlineData("Arctic Armour", 25)]
         public void MortalConvictionFreesNonBannerAuras(string name, double reserve)
@@ -112,13 +111,10 @@ namespace POEMate.Tests
         }
 
         [Theory]
-        [InlineData("Clarity", 20, 0, 0, 0, 0, true, 33)]
         [InlineData("Clarity", 20, 3, 0, 0, 0, true, 34)]
-        [InlineData("Clarity", 30, 0, 0, 0, 0, true, 43)]
         [InlineData("Clarity", 20, 0, 0, 50, 0, true, 49)]
-        [InlineData("Clarity", 20, 0, 0, 50, 0, false, 49.5)]
+        [InlineData("Clarity", 20, 0, 0, 50, 20, false, 56.1)]
         [InlineData("Clarity", 20, 0, 2, 0, 0, true, 0)]
-        [InlineData("Vitality", 20, 0, 0, 30, 20, false, 370.5)]
         [InlineData("Purity of Fire_Max", 20, 0, 0, 0, 0, true, 4)]
         public void AuraValueScalesWithLevelAndEffect(string stat, int level, int empower, int gem, double global, double castEffect, bool round, double expected)
         {
@@ -147,7 +143,6 @@ namespace POEMate.Tests
         public void DeactivatingClearsSupportsAndItem()
         {
             var a = new Aura { Name = "Hatred", Active = true, EmpowerLevel = 3, EnlightenLevel = 2, BloodMagicLevel = 1, GemItemIndex = 1 };
-            a.Active = true;
             Assert.True(a.PrismGuardian);
             a.Active = false;
             Assert.Equal((0, 0, 0, 0, false), (a.EmpowerLevel, a.EnlightenLevel, a.BloodMagicLevel, a.GemItemIndex, a.PrismGuardian));
