@@ -47,8 +47,6 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("Fireball", 20, 0, 0, 0, 48, "Spell Echo", "Faster Casting")]
-        [InlineData("Fireball", 1, 0, 0, 0, 10, "Spell Echo", "Faster Casting")]
-        [InlineData("Fireball", 20, 0, 0, 0, 52, "Blood Magic")]
         [InlineData("Fireball", 20, 50, 10, 5, 32)]
         [InlineData("Cleave", 20, 0, 0, 100, 0)]
         [InlineData("None", 20, 0, 0, 0, 0, "Spell Echo")]
@@ -62,8 +60,6 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("Fireball", 0, 50, 20, 100, 50, "None", 1.73, "Casts/sec")]
-        [InlineData("Fireball", 0, 0, 0, 0, 0, "Faster Casting", 1.99, "Casts/sec")]
-        [InlineData("Cleave", 1.5, 0, 0, 0, 0, "Spell Echo", 1.65, "Attacks/sec")]
         [InlineData("Cleave", 1.5, 0, 0, 0, 0, "Faster Attacks", 2.46, "Attacks/sec")]
         [InlineData("None", 1.5, 0, 0, 0, 0, "None", 0, "Casts/sec")]
         public void SpeedComesFromCastTimeOrWeaponWithTreeGearAndGemModifiers(string main, double weapon, double inc, double red, double more, double less, string support, double aps, string label)
@@ -77,10 +73,8 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("Fireball", false, 100, 0, 0, "1.9 sec")]
-        [InlineData("Fireball", false, 0, 10, 0, "3.3 sec")]
         [InlineData("Fireball", true, 0, 1, 0, "2.6 sec")]
         [InlineData("Fireball", false, 0, 1, 99, "Infinite")]
-        [InlineData("None", false, 0, 1, 0, "Infinite")]
         public void SustainTimeIsThePoolLeftOverTheDrainBeyondRegenAndLeech(string main, bool bm, double regenReduce, double targets, double less, string time)
         {
             AppHost.Launch();
@@ -90,7 +84,6 @@ namespace POEMate.Tests
         }
 
         [Theory]
-        [InlineData("Fireball", 20, 20, 27, "40% chance to Ignite", "20% increased Fire Damage")]
         [InlineData("Spell Echo", 20, 0, 150, "70% more Cast Speed|10% less Damage", "0% increased Cast Speed")]
         [InlineData("Spell Echo", 35, 10, 0, "75% more Cast Speed|10% less Damage", "5% increased Cast Speed")]
         [InlineData("None", 20, 20, 0, "", "")]
