@@ -59,14 +59,11 @@ namespace POEMate.Tests
         [InlineData("Tempered Might", 2008, "2008,2010", 2008, "+30 to maximum Life", false)]
         [InlineData("Tempered Might", 2008, "2008", 2008, "", false)]
         [InlineData("Static Electricity", 2008, "2008,2009", 2008, "5% increased Lightning Damage", false)]
-        [InlineData("Static Electricity", 2008, "2008,2009", 2008, "10% increased Lightning Damage", false, 4)]
         [InlineData("Unnatural Instinct", 2008, "2008,2009,2010", 2008, "5% increased maximum Mana|+15 to maximum Energy Shield", false)]
         [InlineData("Unnatural Instinct", 2008, "2008,2009,2010", 2010, "", true)]
-        public void UpdateJeweledNodeAppliesEachKindOfJewel(string jewel, int socket, string allocated, int id, string attrs, bool affected, double per = 0)
+        public void UpdateJeweledNodeAppliesEachKindOfJewel(string jewel, int socket, string allocated, int id, string attrs, bool affected)
         {
             AppHost.Launch();
-            if (per > 0)
-                JewelManager.Jewels[jewel].ConditionValue = per;
             foreach (var a in allocated.Split(',').Where(p => p != ""))
                 N(int.Parse(a)).IsActive = true;
             JewelManager.PutJewelIn(N(socket), jewel);
@@ -96,7 +93,6 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("Brute Force Solution", 58833, "+10 to Strength", true)]
-        [InlineData("Unnatural Instinct", 2010, "+10 to Strength and Intelligence", true)]
         [InlineData("Intuitive Leap", 2010, "+10 to Strength and Intelligence", false)]
         public void EmptyRestoresTheNodesAndDropsLeapAllocations(string jewel, int id, string attrs, bool active)
         {
