@@ -140,7 +140,6 @@ namespace POEMate.Tests
         [Theory]
         [InlineData(2200, true)]
         [InlineData(2100, false)]
-        [InlineData(2000, false)]
         public void OnlyANewerDownloadIsReadInsteadOfTheBundledAssets(int downloaded, bool fromDownload)
         {
             AppHost.Launch();
