@@ -112,6 +112,7 @@ namespace POEMate.Tests
 
         [Theory]
         [InlineData("Clarity", 20, 3, 0, 0, 0, true, 34)]
+        [InlineData("Clarity", 30, 0, 0, 0, 0, true, 43)]
         [InlineData("Clarity", 20, 0, 0, 50, 0, true, 49)]
         [InlineData("Clarity", 20, 0, 0, 50, 20, false, 56.1)]
         [InlineData("Clarity", 20, 0, 2, 0, 0, true, 0)]
@@ -125,6 +126,7 @@ namespace POEMate.Tests
             App.skilltree.StatsTotal["% increased effect of Non-Curse Auras you Cast"] = castEffect;
             Assert.Equal(expected, r.AuraValue(stat, round), 6);
             App.skilltree.StatsTotal["% increased effect of Non-Curse Auras you Cast"] = 0;
+            a.Level = 20;
         }
 
         [Theory]

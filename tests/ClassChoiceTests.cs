@@ -103,17 +103,20 @@ namespace POEMate.Tests
                 Near(T.Ascendancy2Center["Necromancer"], T.SkillNodes[start].Position);
         }
 
-        [Fact]
-        public void SecondClassStartIsARootUntilTheAscendantIsLeft()
+        [Theory]
+        [InlineData("Path of the Marauder", 1, "Marauder", true)]
+        [InlineData("Path of the Shadow", 6, "Marauder", false)]
+        public void SecondClassStartIsARootUntilTheAscendantIsLeft(string path, int ci2, string next, bool stays)
         {
             AppHost.Launch();
             Choose("Scion", "Ascendant");
-            T.ActivateSecondaryClass("Path of the Shadow");
-            Assert.Equal(6, T.ClassIndex2);
-            Assert.True(T.SkillNodes[T.StartNodes[6].NodeID].IsActive);
-            Choose("Marauder", "Juggernaut");
+            T.ActivateSecondaryClass(path);
+            Assert.Equal(ci2, T.ClassIndex2);
+            Assert.True(T.SkillNodes[T.StartNodes[ci2].NodeID].IsActive);
+            Choose(next, "Juggernaut");
             Assert.Equal(8, T.ClassIndex2);
-            Assert.False(T.SkillNodes[T.StartNodes[6].NodeID].IsActive || T.StartNodes[6].IsActive);
+            Assert.Equal(stays, T.SkillNodes[T.StartNodes[ci2].NodeID].IsActive);
+            Assert.Equal(stays, T.StartNodes[ci2].IsActive);
         }
 
         [Theory]
