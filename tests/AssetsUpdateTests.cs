@@ -96,10 +96,15 @@ namespace POEMate.Tests
             Assert.False(File.Exists(Path.Combine(AppHost.Documents, "Escaped.txt")));
             Assert.False(Directory.Exists(Path.Combine(AppHost.Documents, "SkillTreeAssetsEvil")));
 
-            AppHost.Launch(AppHost.Home);
-            Assert.True(Wait(() => App.UISwitch.NewSkillTreeVersion == Newer));
-            Assert.False(App.UISwitch.AssetsUpdateAvailable);
-            Assert.Equal("Brute Strength", App.skilltree.SkillNodes[58833].Name);
+            foreach (bool serverUp in new[] { true, false }) // a new process, with the server up, then stopped
+            {
+                if (!serverUp) server.Stop();
+                SkillTreeAssetsVersion.Downloaded = SkillTreeAssetsVersion.Internal;
+                AppHost.Launch(AppHost.Home);
+                Assert.Equal("Brute Strength", App.skilltree.SkillNodes[58833].Name);
+                Assert.True(Wait(() => App.UISwitch.NewSkillTreeVersion == (serverUp ? Newer : "")));
+                Assert.False(App.UISwitch.AssetsUpdateAvailable);
+            }
         }
     
         [Theory]

@@ -14,6 +14,9 @@ namespace POEMate
 		string assetdatapath;
 		public AssetsUpdater()
 		{
+			assetdatapath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "AssetsVersion.json");
+			if (System.IO.File.Exists(assetdatapath))
+				SkillTreeAssetsVersion.Downloaded = JsonConvert.DeserializeObject<SkillTreeAssetsVersion>(System.IO.File.ReadAllText(assetdatapath)).VersionNumeric;
 			downloader = new BackgroundWorker();
 			downloader.DoWork += DownloadAssetsVersion;
 			downloader.RunWorkerAsync();
