@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using NControl.Abstractions;
 using POEMate;
 using Xamarin.Forms;
 using Xunit;
@@ -19,11 +20,14 @@ namespace POEMate.Tests
 
         static string Label(string panel, string name) => In<Label>(panel, name).Text;
 
-        // The stats the side panel's list draws for a group (the StatValueStaticList in the group's cell).
+        // The side panel's list of a group's stats (the StatValueStaticList in the group's cell), and the stats it draws.
+        static NControlView GroupList(string title) =>
+            (NControlView)App.UI.Descendants().OfType<ListView>().First(l => l.HasUnevenRows).Cells.OfType<ViewCell>()
+                .First(c => ((AttributeGroup)c.BindingContext).Title == title).View.Descendants().First(v => v.GetType().Name == "StatValueStaticList");
+
         static List<AttributeSum> Group(string title)
         {
-            var list = App.UI.Descendants().OfType<ListView>().First(l => l.HasUnevenRows).Cells.OfType<ViewCell>()
-                .First(c => ((AttributeGroup)c.BindingContext).Title == title).View.Descendants().First(v => v.GetType().Name == "StatValueStaticList");
+            var list = GroupList(title);
             return (List<AttributeSum>)list.GetType().GetProperty("Source").GetValue(list);
         }
 
@@ -70,6 +74,23 @@ namespace POEMate.Tests
             var header = App.UI.Descendants().OfType<LifeTotalsPanel>().First().Descendants().OfType<DrawerHeader>().First();
             header.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(header);
             Assert.False(In<StackLayout>("LifeTotalsPanel", "EntryPanel").IsVisible);
+        }
+
+        [Fact]
+        public void AGroupsListDrawsEachStatBesideItsValueAndWrapsLongTexts()
+        {
+            var tree = LaunchAs(3);
+            tree.ActivateNode(2305, true);
+            var offence = GroupList("Offence");
+            // device pixels at density 2: the text from the 10 margin, the value in the last 40 of the 300 wide list
+            Assert.Equal(new[] { ("4", 520.0, 10.0), ("% increased Cast Speed", 20.0, 10.0) }, offence.Drawn.Texts.Select(t => (t.Text, t.Frame.X, t.Frame.Y)));
+            double oneRow = offence.HeightRequest;
+
+            tree.ActivateNode(2302, true);
+            var lines = offence.Drawn.Texts.Select(t => t.Text).ToList();
+            Assert.Equal("for Spells", lines[lines.IndexOf("% increased Critical Strike Chance") + 1]);
+            Assert.Equal(1 + 2, offence.Drawn.Paths.Count); // the background and a separator between each two rows
+            Assert.True(offence.HeightRequest > oneRow);
         }
 
         [Theory]

@@ -1,4 +1,5 @@
-// Stand-in for NControl: a Xamarin.Forms view drawn through an NGraphics canvas (here nothing is drawn), and NFont.
+// Stand-in for NControl: a Xamarin.Forms view drawn through an NGraphics canvas, and NFont. Invalidate draws the view, sized by its
+// requests in device pixels, on a RecordingCanvas kept in Drawn.
 namespace NControl.Abstractions
 {
     public class NControlView : global::Xamarin.Forms.ContentView
@@ -7,8 +8,14 @@ namespace NControl.Abstractions
         {
         }
 
+        public global::NGraphics.RecordingCanvas Drawn { get; private set; }
+
         public virtual void Invalidate()
         {
+            double density = global::Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
+            var canvas = new global::NGraphics.RecordingCanvas();
+            Draw(canvas, new global::NGraphics.Rect(0, 0, WidthRequest * density, HeightRequest * density));
+            Drawn = canvas;
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for NGraphics: colors, points, sizes, rectangles, fonts, pens, brushes, path operations, the canvas interface and the platform's custom fonts (nothing is drawn).
+// Stand-in for NGraphics: colors, points, sizes, rectangles, fonts, pens, brushes, path operations, the canvas interface and the platform's custom fonts;
+// nothing is drawn: RecordingCanvas keeps the texts and paths drawn on it, and measures a text as half the font's size a character.
 using System.Collections.Generic;
 
 namespace NGraphics
@@ -28,14 +29,31 @@ namespace NGraphics
 
     public struct Rect
     {
-        public double Width, Height;
+        public Rect(double x, double y, double width, double height)
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+        }
+
+        public double X, Y, Width, Height;
     }
 
     public class Font
     {
         public Font(string name, double size)
         {
+            Size = size;
         }
+
+        public double Size { get; }
+    }
+
+    public enum TextAlignment
+    {
+        Left,
+        Center
     }
 
     public class Pen
@@ -89,6 +107,19 @@ namespace NGraphics
     {
         void DrawPath(IEnumerable<PathOp> ops, Pen pen = null, Brush brush = null);
         Size MeasureText(string text, Font font);
+        void DrawText(string text, Rect frame, Font font, TextAlignment alignment = TextAlignment.Left, Pen pen = null, Brush brush = null);
+    }
+
+    public class RecordingCanvas : ICanvas
+    {
+        public List<(string Text, Rect Frame)> Texts { get; } = new List<(string Text, Rect Frame)>();
+        public List<PathOp[]> Paths { get; } = new List<PathOp[]>();
+
+        public void DrawPath(IEnumerable<PathOp> ops, Pen pen = null, Brush brush = null) => Paths.Add(System.Linq.Enumerable.ToArray(ops));
+
+        public Size MeasureText(string text, Font font) => new Size { Width = text.Length * font.Size / 2 };
+
+        public void DrawText(string text, Rect frame, Font font, TextAlignment alignment = TextAlignment.Left, Pen pen = null, Brush brush = null) => Texts.Add((text, frame));
     }
 
     public interface IPlatform

@@ -61,6 +61,35 @@ namespace POEMate
 			}
 		}
 
+		public override void Draw(ICanvas canvas, Rect rect)
+		{
+			base.Draw(canvas, rect);
+			canvas.DrawPath(new PathOp[] { new MoveTo(0, 0), new LineTo(rect.Width, 0), new LineTo(rect.Width, rect.Height), new LineTo(0, rect.Height), new ClosePath() }, null, new SolidBrush(backgroundcolor));
+			double width = StaticDimensions.DP(rect.Width);
+			double textwidth = width - ValueW - MargineW * 2;
+			double lineheight = StaticDimensions.ListFontSize + LineSpacing;
+			double y = 0;
+			foreach (AttributeSum stat in Source)
+			{
+				if (y > 0)
+					canvas.DrawPath(new PathOp[] { new MoveTo(0, StaticDimensions.PX(y)), new LineTo(rect.Width, StaticDimensions.PX(y)) }, new Pen(separatorcolor, LineWidth));
+				y += RowSpacingUp;
+				canvas.DrawText(string.Format("{0:0.##}", stat.Value), new Rect(StaticDimensions.PX(width - ValueW), StaticDimensions.PX(y), StaticDimensions.PX(ValueW), StaticDimensions.PX(lineheight)), font, NGraphics.TextAlignment.Center, null, new SolidBrush(valuecolor));
+				string rest = stat.Text.Trim();
+				while (rest.Length > 0)
+				{
+					string line = GetSubstringToDraw(canvas, rest, textwidth, (int)(rest.Length * StaticDimensions.PX(textwidth) / canvas.MeasureText(rest, font).Width));
+					if (line.Length == 0) // a single word wider than the column
+						line = rest.Split(' ')[0];
+					canvas.DrawText(line, new Rect(StaticDimensions.PX(MargineW), StaticDimensions.PX(y), StaticDimensions.PX(textwidth), StaticDimensions.PX(lineheight)), font, NGraphics.TextAlignment.Left, null, new SolidBrush(textcolor));
+					rest = rest.Substring(line.Length).Trim();
+					y += lineheight;
+				}
+				y += RowSpacingDown - LineSpacing;
+			}
+			HeightRequest = Math.Max(1, y);
+		}
+
 		public string GetSubstringToDraw(ICanvas canvas, string text, double wlimit, int approximation)
 		{
 			string[] words = text.Split(' ');
