@@ -68,20 +68,23 @@ namespace POEMate
 			double width = StaticDimensions.DP(rect.Width);
 			double textwidth = width - ValueW - MargineW * 2;
 			double lineheight = StaticDimensions.ListFontSize + LineSpacing;
+			var separator = new Pen(separatorcolor, LineWidth);
+			var textbrush = new SolidBrush(textcolor);
+			var valuebrush = new SolidBrush(valuecolor);
 			double y = 0;
 			foreach (AttributeSum stat in Source)
 			{
 				if (y > 0)
-					canvas.DrawPath(new PathOp[] { new MoveTo(0, StaticDimensions.PX(y)), new LineTo(rect.Width, StaticDimensions.PX(y)) }, new Pen(separatorcolor, LineWidth));
+					canvas.DrawPath(new PathOp[] { new MoveTo(0, StaticDimensions.PX(y)), new LineTo(rect.Width, StaticDimensions.PX(y)) }, separator);
 				y += RowSpacingUp;
-				canvas.DrawText(string.Format("{0:0.##}", stat.Value), new Rect(StaticDimensions.PX(width - ValueW), StaticDimensions.PX(y), StaticDimensions.PX(ValueW), StaticDimensions.PX(lineheight)), font, NGraphics.TextAlignment.Center, null, new SolidBrush(valuecolor));
+				canvas.DrawText(string.Format("{0:0.##}", stat.Value), new Rect(StaticDimensions.PX(width - ValueW), StaticDimensions.PX(y), StaticDimensions.PX(ValueW), StaticDimensions.PX(lineheight)), font, NGraphics.TextAlignment.Center, null, valuebrush);
 				string rest = stat.Text.Trim();
 				while (rest.Length > 0)
 				{
 					string line = GetSubstringToDraw(canvas, rest, textwidth, (int)(rest.Length * StaticDimensions.PX(textwidth) / canvas.MeasureText(rest, font).Width));
 					if (line.Length == 0) // a single word wider than the column
 						line = rest.Split(' ')[0];
-					canvas.DrawText(line, new Rect(StaticDimensions.PX(MargineW), StaticDimensions.PX(y), StaticDimensions.PX(textwidth), StaticDimensions.PX(lineheight)), font, NGraphics.TextAlignment.Left, null, new SolidBrush(textcolor));
+					canvas.DrawText(line, new Rect(StaticDimensions.PX(MargineW), StaticDimensions.PX(y), StaticDimensions.PX(textwidth), StaticDimensions.PX(lineheight)), font, NGraphics.TextAlignment.Left, null, textbrush);
 					rest = rest.Substring(line.Length).Trim();
 					y += lineheight;
 				}
