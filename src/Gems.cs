@@ -190,7 +190,7 @@ namespace POEMate
 				if(Name == "None") return 0;
 				if(Level < 1 || Level > 30) return 0;
 
-				return POEGem.Gems[Name].Level[Level - 1].MC; 
+				return POEGem.Gems[Name].Level[Math.Min(Level, POEGem.Gems[Name].Level.Length) - 1].MC; 
 			}
 		}
 

@@ -425,7 +425,7 @@ namespace POEMate
 
       double MaxEnergyShieldFromShield = ShieldES * (1 + (skilltree.StatsTotal["% increased maximum Energy Shield"] + this.TotalInt / 5.0 + skilltree.StatsTotal["% increased Defences from equipped Shield"] + skilltree.StatsTotal["% increased Energy Shield from equipped Shield"] + GearESInc) / 100.0);
       MaxEnergyShield = (MaxEnergyShield + MaxEnergyShieldFromShield) * (1 + skilltree.StatsTotal["% more maximum Energy Shield"] / 100.0) * (1 - skilltree.StatsTotal["% less Energy Shield"] / 100.0);
-      if (skilltree.IsActive("The Agnositc"))
+      if (skilltree.IsActive("The Agnostic"))
       {
         MaxEnergyShield = 0;
       }

@@ -216,6 +216,9 @@ namespace POEMate
             GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
             InitGLProjection();
             links = null;
+            layers = null; // a new context holds none of the old buffers and textures
+            Array.Clear(texIds, 0, texIds.Length);
+            Array.Clear(texLoaded, 0, texLoaded.Length);
             UpdateGL();
         }
 
@@ -504,7 +507,7 @@ namespace POEMate
             }
         }
 
-        // Each texture goes to GL when its data changes: after LoadTextures, a reload, or a new ascendancy disc.
+        // Each texture goes to GL when its data changes: after LoadTextures, a reload, a new GL context, or a new ascendancy disc.
         void UploadTextures()
         {
             for (int i = 0; i < texIds.Length; i++)

@@ -142,6 +142,16 @@ namespace POEMate.Tests
         }
 
         [Fact]
+        public void AMultiStateSwitchShowsEveryItemOverItsRows()
+        {
+            var sw = new MultiStateSwitch { Rows = 3, Items = new System.Collections.Generic.List<string> { "a", "b", "c", "d" } };
+            var shown = ((Grid)sw.Content).Children.OfType<Label>().ToList();
+            Assert.Equal(new[] { "a", "b", "c", "d" }, shown.Select(l => l.Text));
+            Tap(shown[3]);
+            Assert.Equal(4, sw.SelectedIndex); // index 0 is no item
+        }
+
+        [Fact]
         public void DeactivatingClearsSupportsAndItem()
         {
             var a = new Aura { Name = "Hatred", Active = true, EmpowerLevel = 3, EnlightenLevel = 2, BloodMagicLevel = 1, GemItemIndex = 1 };

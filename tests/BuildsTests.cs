@@ -46,13 +46,24 @@ namespace POEMate.Tests
             label.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label);
         }
 
+        // Counts the async void methods (ResetTree) started under it until they end.
+        class Pending : SynchronizationContext
+        {
+            public int Count;
+            public override void OperationStarted() => Interlocked.Increment(ref Count);
+            public override void OperationCompleted() => Interlocked.Decrement(ref Count);
+        }
+
         static void Paste(string text)
         {
             ActivityHost.Clipboard.PrimaryClip = text == null ? null : Android.Content.ClipData.NewPlainText("t", text);
-            App.UISwitch.CurrentBuildName = "";
+            var pending = new Pending();
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(pending);
             Button(App.UI, "Paste").SendClicked();
+            SynchronizationContext.SetSynchronizationContext(context);
             var sw = Stopwatch.StartNew();
-            while (!App.UISwitch.CurrentBuildName.EndsWith(" build") && sw.ElapsedMilliseconds < 5000) Thread.Sleep(20); // ResetTree names the build last
+            while (pending.Count > 0 && sw.ElapsedMilliseconds < 5000) Thread.Sleep(20);
         }
 
         [Fact]
@@ -68,6 +79,7 @@ namespace POEMate.Tests
             OpenBuilds();
             Button(Panel, "Save").SendClicked();
             Assert.Equal(new[] { "10_Juggernaut_build.json", "31_Elementalist_build.json" }, Files());
+            Assert.Equal(new[] { "Elementalist build", "Juggernaut build" }, Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n));
 
             OpenBuilds();
             Rows.SelectedItem = Row("Juggernaut build");
@@ -82,15 +94,23 @@ namespace POEMate.Tests
             edit.SendClicked();
             Assert.Equal(new[] { "10_Jugg.json", "31_Elementalist_build.json" }, Files());
 
+            Button(Panel, "Save").SendClicked(); // the loaded build again, under its own name
+            OpenBuilds();
+            edit.SendClicked();
+            RowCell("Jugg").Descendants().OfType<Entry>().First().Text = "Juggernaut build";
+            edit.SendClicked(); // that name is taken: the build keeps its own
+            Assert.Equal(new[] { "10_Jugg.json", "10_Juggernaut_build.json", "31_Elementalist_build.json" }, Files());
+            Assert.Equal(new[] { "Elementalist build", "Jugg", "Juggernaut build" }, Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n));
+
             edit.SendClicked();
             var delete = Button(RowCell("Jugg"), "Delete");
             delete.SendClicked();
             Assert.Equal("Delete", activity.Answer(false).Accept);
-            Assert.Equal((2, 2), (Rows.Cells.Count, Files().Length));
+            Assert.Equal((3, 3), (Rows.Cells.Count, Files().Length));
             delete.SendClicked();
             activity.Answer(true);
-            Assert.Equal(new[] { "31_Elementalist_build.json" }, Files());
-            Assert.Equal("Elementalist build", ((BuildInfo)Assert.Single(Rows.Cells).BindingContext).Name);
+            Assert.Equal(new[] { "10_Juggernaut_build.json", "31_Elementalist_build.json" }, Files());
+            Assert.Equal(new[] { "Elementalist build", "Juggernaut build" }, Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n));
         }
 
         [Theory]

@@ -42,7 +42,7 @@ namespace POEMate.Tests
             Assert.Equal("Raider", T.AscendancyClass);
             Assert.True(T.SkillNodes[1002].IsActive && T.SkillNodes[3400].IsActive);
             Assert.Equal("Warden", AppHost.View<Label>("SelectedCharText").Text);
-            Assert.Equal("Warden", App.UISwitch.CurrentBuildName);
+            Assert.Equal("Warden build", App.UISwitch.CurrentBuildName);
             Assert.False(AppHost.View<Frame>("CharSelectFrame").IsVisible);
 
             Tap(AppHost.View<Label>("SelectedAscendancy2Text"));
@@ -50,6 +50,10 @@ namespace POEMate.Tests
             Assert.Equal("Warlock", T.Ascendancy2Class);
             Assert.Equal("Warlock", AppHost.View<Label>("SelectedAscendancy2Text").Text);
             Near(T.Ascendancy2Center["Raider"], T.SkillNodes[5000].Position);
+            Tap(AppHost.View<Label>("SelectedAscendancy2Text"));
+            Pick("Ascendancy2List", "None");
+            Assert.Equal(("", "None", false), (T.Ascendancy2Class, AppHost.View<Label>("SelectedAscendancy2Text").Text, T.SkillNodes[5000].IsActive));
+            Assert.False(AppHost.View<Frame>("Ascendancy2SelectFrame").IsVisible);
 
             Choose("Scion", "Ascendant");
             T.ActivateNode(3002, true);

@@ -78,6 +78,18 @@ namespace POEMate.Tests
             Assert.Equal(new[] { 1000 }, tree.SkillNodes.Values.Where(n => n.IsActive && n.ID > 0).Select(n => n.ID));
             Assert.Equal("Allocated Points 0 [0] [0]", points.Text);
         }
+        [Fact]
+        public void ANewGLContextGetsTheTexturesAndBuffersAgain()
+        {
+            AppHost.Launch();
+            var textures = GLRecord.TextureSizes.Keys.ToList();
+            var buffers = GLRecord.BufferSizes.Keys.ToList();
+            App.UI.GraphViewControl.InitGL(); // as the GL view's OnLoad does on each new surface
+            App.UI.GraphViewControl.Redraw();
+            Assert.Equal(8, GLRecord.TextureSizes.Keys.Except(textures).Count());
+            Assert.NotEmpty(GLRecord.BufferSizes.Keys.Except(buffers));
+        }
+
         static int[] Active(SkillTree tree) => tree.SkillNodes.Values.Where(n => n.IsActive && n.ID > 0).Select(n => n.ID).OrderBy(i => i).ToArray();
 
         [Theory]

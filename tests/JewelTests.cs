@@ -99,6 +99,7 @@ namespace POEMate.Tests
             AppHost.Launch();
             T.ActivateNode(2008, true);
             JewelManager.PutJewelIn(N(2008), jewel);
+            JewelManager.PutJewelIn(N(2008), jewel);
             T.ActivateNode(2010, true);
             Assert.True(N(id).IsActive && N(id).AffectedByJewelNodes.Contains(N(2008)));
             JewelManager.PutJewelIn(N(2008), "Empty");

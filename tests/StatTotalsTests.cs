@@ -135,9 +135,11 @@ namespace POEMate.Tests
         [Theory]
         [InlineData(0, 2007, "LifeTotalsPanel", "TotalLifeLabel", "1")]
         [InlineData(1, 2106, "ManaTotalsPanel", "TotalManaLabel", "0")]
+        [InlineData(3, 2307, "ESTotalsPanel", "TotalESLabel", "0")]
         public void KeystonesChangeTheLifeAndManaTotals(int classIndex, int keystone, string panel, string label, string expected)
         {
             var tree = LaunchAs(classIndex);
+            In<Entry>("ESTotalsPanel", "GearES").Text = "100";
             Assert.NotEqual(expected, Label(panel, label));
             tree.ActivateNode(keystone, true);
             Assert.Equal(expected, Label(panel, label));

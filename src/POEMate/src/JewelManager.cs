@@ -91,7 +91,8 @@ namespace POEMate
 				node.InJewelRadius = true;
 			}
 			jewelnode.Attributes = new string[] { "" };
-			JeweledNodes.Add(jewelnode);
+			if (!JeweledNodes.Contains(jewelnode))
+				JeweledNodes.Add(jewelnode);
 
 			App.skilltree.BuildStatsTotals(true);
 		}

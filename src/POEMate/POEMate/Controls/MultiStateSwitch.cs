@@ -35,7 +35,7 @@ namespace POEMate
 		private int ButtonsCount = 0;
 		public int Columns
 		{
-			get { return (int)Math.Round((decimal)ButtonsCount / Rows, MidpointRounding.AwayFromZero); }
+			get { return (int)Math.Ceiling((decimal)ButtonsCount / Rows); }
 		}
 
 		public static readonly BindableProperty ItemsProperty =

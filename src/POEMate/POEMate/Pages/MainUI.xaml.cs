@@ -275,8 +275,6 @@ namespace POEMate
                 return;
 
             CharListItem A2SItem = e.SelectedItem as CharListItem;
-            if (A2SItem.ID == 0)
-                return;
 
             Ascendancy2List.SelectedItem = null;
 
@@ -336,7 +334,7 @@ namespace POEMate
                 App.skilltree.SkillNodes[App.skilltree.StartNodes[CharID].NodeID].IsActive = true;
             }
 
-            App.UISwitch.CurrentBuildName = NonRaiderAscName ?? ClassNames[CharID] + " build"; 
+            App.UISwitch.CurrentBuildName = (NonRaiderAscName ?? ClassNames[CharID]) + " build"; 
             App.skilltree.AscendancyClass = AscendancyClass ?? "";
             GraphViewControl.AscendancyClass = AscendancyClass ?? "";
             

@@ -126,12 +126,16 @@ namespace POEMate
                 {
                     string oldSaveFile = Path.Combine(BuildsFolder, bi.OldFileName);
                     string newSaveFile = Path.Combine(BuildsFolder, bi.FileName);
-                    File.Move(oldSaveFile, newSaveFile);
+                    if (File.Exists(newSaveFile)) // the name is another build's: keep the old one
+                        bi.Name = Path.GetFileNameWithoutExtension(bi.OldFileName).Replace("_", " ").Substring(bi.ImageId.Length + 1);
+                    else
+                        File.Move(oldSaveFile, newSaveFile);
                     bi.OldFileName = bi.FileName;
                 }
             }
 
 			BuildsInfoSource = new ObservableCollection<BuildInfo>(BuildsInfoSource.OrderByDescending(p => p.Date).ThenBy(p => p.Name));
+			BuildsList.ItemsSource = BuildsInfoSource;
 		}
 
 
