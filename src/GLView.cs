@@ -43,14 +43,14 @@ namespace POEMate.Droid
             this.XFView.Textures = new List<byte[]>();
             var w = new BitmapFactory.Options();
             w.InScaled = false;
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("background.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("Assets.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("Inactive.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("MasteryInactive.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("Faces.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("Active.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("MasteryConnected.png"))));
-            this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(this.GetAssetStream("MasteryActive.png"))));
+            using (var stream = this.GetAssetStream("background.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("Assets.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("Inactive.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("MasteryInactive.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("Faces.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("Active.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("MasteryConnected.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
+            using (var stream = this.GetAssetStream("MasteryActive.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
         }
 
         public void SetAscendancyBackground(string Ascendancy)
@@ -60,9 +60,10 @@ namespace POEMate.Droid
                 return;
             }
 
-            this.XFView.AscendancyBackgroundTextureData =
-                bitmapToByteArray(
-                    BitmapFactory.DecodeStream(this.GetAssetStream($"AscendancyBackground{Ascendancy}.png")));
+            using (var stream = this.GetAssetStream($"AscendancyBackground{Ascendancy}.png"))
+                this.XFView.AscendancyBackgroundTextureData =
+                    bitmapToByteArray(
+                        BitmapFactory.DecodeStream(stream));
             this.XFView.SetAscendancyBackground(Ascendancy, false);
         }
 
@@ -73,9 +74,10 @@ namespace POEMate.Droid
                 return;
             }
 
-            this.XFView.Ascendancy2BackgroundTextureData =
-                bitmapToByteArray(
-                    BitmapFactory.DecodeStream(this.GetAssetStream($"AscendancyBackground{Ascendancy}.png")));
+            using (var stream = this.GetAssetStream($"AscendancyBackground{Ascendancy}.png"))
+                this.XFView.Ascendancy2BackgroundTextureData =
+                    bitmapToByteArray(
+                        BitmapFactory.DecodeStream(stream));
             this.XFView.SetAscendancyBackground(Ascendancy, true);
         }
 

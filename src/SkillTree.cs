@@ -515,12 +515,14 @@ namespace POEMate
         }
         void DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (!downloader.IsBusy)
                 return;
-            downloader.ReportProgress(Interlocked.Increment(ref counter) * 100 / maxcounter);
+            int done = Interlocked.Increment(ref counter);
+            downloader.ReportProgress(done * 100 / maxcounter);
             if (Interlocked.Decrement(ref nActiveThreads) < 20)
                 notifier2.Set();
-            if (counter == maxcounter)
+            if (done == maxcounter)
                 notifier.Set();
         }
         public void DownloadSkillTree(object sender, DoWorkEventArgs e)
@@ -531,6 +533,7 @@ namespace POEMate
             client.DownloadFileCompleted += DownloadFileCompleted;
 
             string pagesource = client.DownloadString(TreeAddress);
+            client.Dispose();
             Regex reSkillTree = new Regex("var passiveSkillTreeData.*");
             skilltreeobj = reSkillTree.Match(pagesource).Value.Replace("root", "main").Replace("\\/", "/");
             skilltreeobj = skilltreeobj.Substring(27, skilltreeobj.Length - 27 - 2) ?? "";
@@ -562,7 +565,10 @@ namespace POEMate
                 client2.DownloadFileCompleted += DownloadFileCompleted;
 
                 if (downloader.CancellationPending)
+                {
+                    e.Cancel = true;
                     return;
+                }
                 var filename = imageUrl.Substring(imageUrl.LastIndexOf('/') + 1);
                 string path = Path.Combine(AssetsPath, filename);
                 client2.DownloadFileAsync(new Uri(imageUrl), path);
@@ -1544,9 +1550,9 @@ namespace POEMate
             if (URL.Contains("/"))
             {
                 string pobEncodedUrl = (Environment.GetEnvironmentVariable("POEMATE_PASTEBIN_URL") ?? "https://pastebin.com/raw/") + URL.Split('/').Last();
-                HttpClient client = new HttpClient();
-                HttpResponseMessage response = await client.GetAsync(pobEncodedUrl);
-                temp = await response.Content.ReadAsStringAsync();
+                using (HttpClient client = new HttpClient())
+                using (HttpResponseMessage response = await client.GetAsync(pobEncodedUrl))
+                    temp = await response.Content.ReadAsStringAsync();
             }
             else
                 temp = URL;

@@ -34,5 +34,10 @@ namespace System.IO.Compression
             archive.GetEntry(entry.FilenameInZip).ExtractToFile(filename, true);
             return true;
         }
+
+        public void Close()
+        {
+            archive.Dispose();
+        }
     }
 }

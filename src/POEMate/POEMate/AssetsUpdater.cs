@@ -72,6 +72,7 @@ namespace POEMate
 					continue;
 				z.ExtractFile(f, path);
 			}
+			z.Close();
 			System.IO.File.Delete(datapath);
 			System.IO.File.WriteAllText(assetdatapath, JsonConvert.SerializeObject(OnlineAssetVersion));
 			SkillTreeAssetsVersion.Downloaded = OnlineAssetVersion.VersionNumeric;

@@ -176,7 +176,7 @@ namespace POEMate
                 GemDescPanel.Children.Add(AuraLabel, 1, 0);
                 GemDescPanel.Children.Add(ReserveLabel, 2, 0);
                 GemDescPanel.Children.Add(BGLabelLeft, 3, 0);
-                GemDescPanel.Children.Add(ExpandIcon, 3, 0);
+                GemDescPanel.Children.Add(ExpandIconWrapper, 3, 0);
 
                 GemDescPanel.GestureRecognizers.Add(ExpandGem);
 
