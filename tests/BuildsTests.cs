@@ -38,6 +38,7 @@ namespace POEMate.Tests
         static Cell RowCell(string name) => Rows.Cells.First(c => ((BuildInfo)c.BindingContext).Name == name);
         static BuildInfo Row(string name) => (BuildInfo)RowCell(name).BindingContext;
         static string[] Files() => Directory.GetFiles(Path.Combine(AppHost.Documents, "Builds")).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+        static string[] Names() => Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n).ToArray();
         static bool Active(params int[] ids) => ids.All(i => App.skilltree.SkillNodes[i].IsActive);
 
         static void OpenBuilds()
@@ -79,7 +80,7 @@ namespace POEMate.Tests
             OpenBuilds();
             Button(Panel, "Save").SendClicked();
             Assert.Equal(new[] { "10_Juggernaut_build.json", "31_Elementalist_build.json" }, Files());
-            Assert.Equal(new[] { "Elementalist build", "Juggernaut build" }, Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Elementalist build", "Juggernaut build" }, Names());
 
             OpenBuilds();
             Rows.SelectedItem = Row("Juggernaut build");
@@ -100,7 +101,7 @@ namespace POEMate.Tests
             RowCell("Jugg").Descendants().OfType<Entry>().First().Text = "Juggernaut build";
             edit.SendClicked(); // that name is taken: the build keeps its own
             Assert.Equal(new[] { "10_Jugg.json", "10_Juggernaut_build.json", "31_Elementalist_build.json" }, Files());
-            Assert.Equal(new[] { "Elementalist build", "Jugg", "Juggernaut build" }, Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Elementalist build", "Jugg", "Juggernaut build" }, Names());
 
             edit.SendClicked();
             var delete = Button(RowCell("Jugg"), "Delete");
@@ -110,7 +111,7 @@ namespace POEMate.Tests
             delete.SendClicked();
             activity.Answer(true);
             Assert.Equal(new[] { "10_Juggernaut_build.json", "31_Elementalist_build.json" }, Files());
-            Assert.Equal(new[] { "Elementalist build", "Juggernaut build" }, Rows.Cells.Select(c => ((BuildInfo)c.BindingContext).Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Elementalist build", "Juggernaut build" }, Names());
         }
 
         [Theory]
