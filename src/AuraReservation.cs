@@ -225,7 +225,7 @@ namespace POEMate
             GlobalReserveReduce = donor.GlobalReserveReduce;
             GlobalReserveIncrease = donor.GlobalReserveIncrease;
             GlobalAuraEffectIncrease = donor.GlobalAuraEffectIncrease;
-            App.UI.AurasPanelCuntrol.SyncAuras();
+            App.UI.AurasPanelControl.SyncAuras();
         }
 
         public void Init(AuraReservation donor)
@@ -237,7 +237,7 @@ namespace POEMate
             GlobalReserveReduce = donor.GlobalReserveReduce;
             GlobalReserveIncrease = donor.GlobalReserveIncrease;
             GlobalAuraEffectIncrease = donor.GlobalAuraEffectIncrease;
-            App.UI.AurasPanelCuntrol.SyncAuras();
+            App.UI.AurasPanelControl.SyncAuras();
         }
 
         public void Init(bool Subscribe = true)

@@ -16,7 +16,7 @@ namespace POEMate.Tests
         public void SelectingAurasInTheSubPanelLowersManaAfterReservation()
         {
             AppHost.Launch();
-            var panel = App.UI.AurasPanelCuntrol;
+            var panel = App.UI.AurasPanelControl;
             Tap(panel.FindByName<Label>("SubPanelToggle"));
             Assert.True(App.UI.AurasSelectSubPanelControl.IsVisible);
             var rows = App.UI.AurasSelectSubPanelControl.Descendants().OfType<Grid>().Where(g => g.BindingContext is Aura).ToList();

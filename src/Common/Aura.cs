@@ -277,9 +277,9 @@ namespace POEMate
                         Active = !Active;
 
                         if (Active)
-                            App.UI.AurasPanelCuntrol.AddAura(Name);
+                            App.UI.AurasPanelControl.AddAura(Name);
                         else
-                            App.UI.AurasPanelCuntrol.RemoveAura(Name);
+                            App.UI.AurasPanelControl.RemoveAura(Name);
                     }));
             }
         }

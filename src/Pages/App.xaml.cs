@@ -47,7 +47,7 @@ namespace POEMate
                 AppState.Save();
                 skilltree.Reload();
                 UI.GraphViewControl.Reload();
-                UI.PopulateJeweslList();
+                UI.PopulateJewelsList();
                 AppState.Load();
             });
         }

@@ -167,7 +167,7 @@ namespace POEMate
         {
             HideNodeTooltip();
             App.skilltree.ResetTree("");
-            AurasPanelCuntrol.ClearAuras();
+            AurasPanelControl.ClearAuras();
         }
 
         public void ShowHideCharSelectFrame(bool Show)
@@ -397,11 +397,11 @@ namespace POEMate
 
 
         public POEGraphView GraphViewControl { get => GraphView;}
-        public AurasPanel AurasPanelCuntrol { get => aurapanel;}
+        public AurasPanel AurasPanelControl { get => aurapanel;}
         public AurasSelectSubPanel AurasSelectSubPanelControl { get => AurasSubPanel;}
         public SustainPanel SustainPanelControl { get => sustainpanel;}
 
-        public SelectGemSubpanel SelectSupportGemSubpanelConrol { get => SustainGemsSubPanel;}
+        public SelectGemSubpanel SelectSupportGemSubpanelControl { get => SustainGemsSubPanel;}
         public ScrollView scroll { get => mainscroll; }
 
 
@@ -418,9 +418,9 @@ namespace POEMate
             }
         }
 
-        public void PopulateJeweslList()
+        public void PopulateJewelsList()
         {
-            SkillInfoTooltip.PopulateJeweslList();
+            SkillInfoTooltip.PopulateJewelsList();
         }
 
         public void RemoveBuildItem(BuildInfo Item)

@@ -13,10 +13,10 @@ namespace POEMate
         public NodeTooltipPanel()
         {
             InitializeComponent();
-            PopulateJeweslList();
+            PopulateJewelsList();
         }
 
-        public void PopulateJeweslList()
+        public void PopulateJewelsList()
         {
             JewelManager.InitJewels();
             JewelsList.ItemsSource = JewelManager.Jewels.Values.

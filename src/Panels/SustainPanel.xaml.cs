@@ -69,7 +69,7 @@ namespace POEMate
                     if (e is VisualElement ve)
                         y += ve.Y;
                 }
-                App.UI.SelectSupportGemSubpanelConrol.Show(true, slot, y);
+                App.UI.SelectSupportGemSubpanelControl.Show(true, slot, y);
                 ActiveSlot = slot;
             }
             else if (ActiveSlot == slot)
