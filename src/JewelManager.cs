@@ -269,10 +269,10 @@ namespace POEMate
 			{
 				return true;
 			}
-			var modtreeEnergies = JeweledNodes.Where(p => p.ContainJewel.IsLeap && p.IsActive);
-			foreach (var modtreeEnergy in modtreeEnergies)
+			var leapnodes = JeweledNodes.Where(p => p.ContainJewel.IsLeap && p.IsActive);
+			foreach (var leapnode in leapnodes)
 			{
-				if (node.IsNodeInRadius(modtreeEnergy))
+				if (node.IsNodeInRadius(leapnode))
 				{
 					return true;
 				}
@@ -283,12 +283,12 @@ namespace POEMate
 		public static IEnumerable<SkillNode> GetAffectingJewelNodes(this SkillNode node,bool RealDeactivation = true)
 		{
 			List<SkillNode> affectingnodes = new List<SkillNode>();
-			var modtreeEnergies = JeweledNodes.Where(p => (RealDeactivation ? p.IsActive: !p.WillDeactivate) && p!=node);
-			foreach (var modtreeEnergy in modtreeEnergies)
+			var jewelednodes = JeweledNodes.Where(p => (RealDeactivation ? p.IsActive: !p.WillDeactivate) && p!=node);
+			foreach (var jewelednode in jewelednodes)
 			{
-				if (node.IsNodeInRadius(modtreeEnergy))
+				if (node.IsNodeInRadius(jewelednode))
 				{
-					affectingnodes.Add(modtreeEnergy);
+					affectingnodes.Add(jewelednode);
 				}
 			}
 			return affectingnodes;

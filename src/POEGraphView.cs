@@ -413,7 +413,7 @@ namespace POEMate
             var c = new ConnectionCoords { X1 = (float)a.Position.X, Y1 = (float)a.Position.Y, X2 = (float)b.Position.X, Y2 = (float)b.Position.Y };
             if (a.GroupSize > 0 && a.GroupSize == b.GroupSize && a.GroupCenter == b.GroupCenter && a.StartID < 0 && b.StartID < 0)
             {
-                c.R = (float)a.d;
+                c.R = (float)a.OrbitRadius;
                 c.Arc1 = (float)Math.Atan2(a.Position.Y - a.GroupCenter.Y, a.Position.X - a.GroupCenter.X);
                 c.Arc2 = (float)Math.Atan2(b.Position.Y - b.GroupCenter.Y, b.Position.X - b.GroupCenter.X);
                 double sweep = c.Arc2 - c.Arc1;

@@ -44,7 +44,7 @@ namespace POEMate
 			this.StatsTotal = StatsTotal;
 			this.Settings = Settings;
 
-			var ironwillpresent = App.skilltree.SkillNodes.Values.Count(p => p.IsActive && p.Name == "Resolute Technique") > 0;
+			var resolutetechniquepresent = App.skilltree.SkillNodes.Values.Count(p => p.IsActive && p.Name == "Resolute Technique") > 0;
 			var ironreflexespresent = App.skilltree.SkillNodes.Values.Count(p => p.IsActive && p.Name == "Iron Reflexes") > 0;
 			var unwaveringpresent = App.skilltree.SkillNodes.Values.Count(p => p.IsActive && p.Name == "Unwavering Stance") > 0;
 			var StatStr = App.skilltree.LifeManaESStats.TotalStr;
@@ -80,12 +80,12 @@ namespace POEMate
 			Pseudos["Bleeding Damage increased %"] = GetPseudoValue(PseudoCategory.Damage, DamageType.Bleeding);
 			Pseudos["Burning Damage increased %"] = GetPseudoValue(PseudoCategory.Damage, DamageType.Burning);
 
-			if (!ironwillpresent)
+			if (!resolutetechniquepresent)
 			{
 				Pseudos["Crit Chance increased %"] = GetPseudoValue(PseudoCategory.CritChance);
 			}
 
-			if (!ironwillpresent)
+			if (!resolutetechniquepresent)
 			{
 				Pseudos["Crit Multiplier increased %"] = GetPseudoValue(PseudoCategory.CritMultiplier);
 			}
@@ -94,7 +94,7 @@ namespace POEMate
 
 			if (Settings.attackType != null && Settings.attackType.Value.HasFlag(AttackType.Attack))
 			{
-				if (!ironwillpresent)
+				if (!resolutetechniquepresent)
 				{
 					Pseudos["Accuracy increased %"] = GetPseudoValue(PseudoCategory.Accuracy);
 				}

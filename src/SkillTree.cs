@@ -291,37 +291,37 @@ namespace POEMate
             get
             {
                 int ret = 1;
-                int bonusTrialPassivesPassiveSkillss = BanditNormal == 0 ? 2 : 0;
-                int bonusTrialPassivesPassiveSkills10 = 0;
-                int bonusTrialPassivesPassiveSkills20 = 0;
+                int bonusTrialPassives = BanditNormal == 0 ? 2 : 0;
+                int bonusTrialPassives10 = 0;
+                int bonusTrialPassives20 = 0;
                 int points = PointsSpent;
                 if (points <= 29)
                 {
                     ret = 1 + points;
                 }
-                if (points > 29 && points <= 36 + bonusTrialPassivesPassiveSkillss)
+                if (points > 29 && points <= 36 + bonusTrialPassives)
                 {
                     ret = 30;
                 }
-                if (points > 36 + bonusTrialPassivesPassiveSkillss && points <= 53 + bonusTrialPassivesPassiveSkillss)
+                if (points > 36 + bonusTrialPassives && points <= 53 + bonusTrialPassives)
                 {
-                    ret = 1 + points - 7 - bonusTrialPassivesPassiveSkillss;
+                    ret = 1 + points - 7 - bonusTrialPassives;
                 }
-                if (points > 51 + bonusTrialPassivesPassiveSkillss && points <= 58 + bonusTrialPassivesPassiveSkillss + bonusTrialPassivesPassiveSkills10)
+                if (points > 51 + bonusTrialPassives && points <= 58 + bonusTrialPassives + bonusTrialPassives10)
                 {
                     ret = 45;
                 }
-                if (points > 58 + bonusTrialPassivesPassiveSkillss + bonusTrialPassivesPassiveSkills10 && points <= 73 + bonusTrialPassivesPassiveSkillss + bonusTrialPassivesPassiveSkills10)
+                if (points > 58 + bonusTrialPassives + bonusTrialPassives10 && points <= 73 + bonusTrialPassives + bonusTrialPassives10)
                 {
-                    ret = 1 + points - 14 - bonusTrialPassivesPassiveSkillss - bonusTrialPassivesPassiveSkills10;
+                    ret = 1 + points - 14 - bonusTrialPassives - bonusTrialPassives10;
                 }
-                if (points > 73 + bonusTrialPassivesPassiveSkillss + bonusTrialPassivesPassiveSkills10 && points <= 80 + bonusTrialPassivesPassiveSkillss + bonusTrialPassivesPassiveSkills10 + bonusTrialPassivesPassiveSkills20)
+                if (points > 73 + bonusTrialPassives + bonusTrialPassives10 && points <= 80 + bonusTrialPassives + bonusTrialPassives10 + bonusTrialPassives20)
                 {
                     ret = 60;
                 }
-                if (points > 80 + bonusTrialPassivesPassiveSkillss + bonusTrialPassivesPassiveSkills10 + bonusTrialPassivesPassiveSkills20)
+                if (points > 80 + bonusTrialPassives + bonusTrialPassives10 + bonusTrialPassives20)
                 {
-                    ret = 1 + points - 22 - bonusTrialPassivesPassiveSkillss - bonusTrialPassivesPassiveSkills10 - bonusTrialPassivesPassiveSkills20;
+                    ret = 1 + points - 22 - bonusTrialPassives - bonusTrialPassives10 - bonusTrialPassives20;
                 }
                 return ret - (int)StatsTotal["+ Passive Point"];
             }
@@ -686,10 +686,10 @@ namespace POEMate
                     p.Attributes = new string[] { "1 Jewel Socket" };
                 p.UnmodifiedAttributes = p.Attributes.ToArray();
 
-                p.d = SkillNode.OrbitRadiusMultiplier[p.GroupSize] * SkillNode.BaseRadius * p.Scale;
-                p.b = 2 * Math.PI * p.OrbitIndex / SkillNode.skillsPerOrbit[p.GroupSize];
+                p.OrbitRadius = SkillNode.OrbitRadiusMultiplier[p.GroupSize] * SkillNode.BaseRadius * p.Scale;
+                p.OrbitAngle = 2 * Math.PI * p.OrbitIndex / SkillNode.skillsPerOrbit[p.GroupSize];
                 p.GroupCenter = new Point(st.groups[node.g].x * p.Scale, st.groups[node.g].y * p.Scale);
-                p.Position = new Point(p.GroupCenter.X - p.d * Math.Sin(-p.b), p.GroupCenter.Y - p.d * Math.Cos(-p.b));
+                p.Position = new Point(p.GroupCenter.X - p.OrbitRadius * Math.Sin(-p.OrbitAngle), p.GroupCenter.Y - p.OrbitRadius * Math.Cos(-p.OrbitAngle));
                 p.Arc = (float)(360 * p.OrbitIndex / SkillNode.skillsPerOrbit[p.GroupSize]);
                 p.MasteryEffects = node.masteryEffects;
 
@@ -1087,8 +1087,8 @@ namespace POEMate
         public void ActivateSecondaryClass(string PathNode)
         {
             List<string> ListOfClassesNames = new List<string> { "Scion", "Marauder", "Ranger", "Witch", "Duelist", "Templar", "Shadow" };
-            var colon = PathNode.Substring(PathNode.LastIndexOf(" ")).Trim();
-            ClassIndex2 = ListOfClassesNames.IndexOf(colon);
+            var className = PathNode.Substring(PathNode.LastIndexOf(" ")).Trim();
+            ClassIndex2 = ListOfClassesNames.IndexOf(className);
         }
 
 
@@ -1162,14 +1162,14 @@ namespace POEMate
         private static bool NoValueAttribute(string attribute)
         {
             // Work around to take into account bad formatted attributes with our current parser.
-            var attackblock = attribute.ToLower().Trim();
-            if (attackblock.Contains("every 14 seconds"))
+            var text = attribute.ToLower().Trim();
+            if (text.Contains("every 14 seconds"))
                 return true;
-            if (attackblock.Contains("enemies you hit with elemental damage"))
+            if (text.Contains("enemies you hit with elemental damage"))
                 return true;
-            if (attackblock.Contains("for 4 seconds when you summon"))
+            if (text.Contains("for 4 seconds when you summon"))
                 return true;
-            if (attackblock.Contains("maximum life becomes 1"))
+            if (text.Contains("maximum life becomes 1"))
                 return true;
             return false;
         }
@@ -1274,7 +1274,7 @@ namespace POEMate
             App.UI.RefreshPointsSpent();
             DateTime enddate = DateTime.Now;
             double elapsed = enddate.Subtract(start).TotalMilliseconds;
-            System.Console.WriteLine("Build Stats Run " + cc++ + " (" + elapsed + " ms)");
+            System.Console.WriteLine("Build Stats Run " + buildStatsRuns++ + " (" + elapsed + " ms)");
         }
         public string GetWordwithNextWord(string Line, string Word)
         {
@@ -1583,7 +1583,7 @@ namespace POEMate
                 return true;
             return false;
         }
-        static int cc = 1;
+        static int buildStatsRuns = 1;
         public void InitAscendancy2(string Ascendancy2)
         {
             App.UI.SetAscendancy2(Ascendancy2);

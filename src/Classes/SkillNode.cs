@@ -45,8 +45,8 @@ namespace POEMate
         public int Size = 4;
         public ushort[] Indices = new ushort[12];
         public bool IsBlighted;
-        public double b;
-        public double d;
+        public double OrbitAngle;
+        public double OrbitRadius;
 
         public SkillNode(Art2D frame, float TW, float TH) : base(frame, TW, TH)
         {
