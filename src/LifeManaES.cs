@@ -401,13 +401,13 @@ namespace POEMate
       if (Steel > 0)
       {
         string[] lines = { "+" + Steel.ToString() + " to Armour" };
-        skilltree.SkillNodes[-33].Attributes = lines;
-        skilltree.SkillNodes[-33].IsActive = true;
+        skilltree.SkillNodes[(int)SpecialNodes.ArmourFromReservedLifeBonuses].Attributes = lines;
+        skilltree.SkillNodes[(int)SpecialNodes.ArmourFromReservedLifeBonuses].IsActive = true;
       }
       else
       {
-        skilltree.SkillNodes[-33].Attributes = null;
-        skilltree.SkillNodes[-33].IsActive = false;
+        skilltree.SkillNodes[(int)SpecialNodes.ArmourFromReservedLifeBonuses].Attributes = null;
+        skilltree.SkillNodes[(int)SpecialNodes.ArmourFromReservedLifeBonuses].IsActive = false;
       }
 
       double ManaGainedAsES = BaseMaxMana * ((skilltree.StatsTotal["Gain % of Maximum Mana as Extra Maximum Energy Shield"] + GearESAsMaximumMana) / 100.0) * (1 + (skilltree.StatsTotal["% increased maximum Mana"] + skilltree.StatsTotal["% increased maximum Energy Shield"] + this.TotalInt / 5.0 + GearESInc + GearManaInc) / 100.0);

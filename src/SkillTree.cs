@@ -800,14 +800,14 @@ namespace POEMate
             SkillNodes.Add(-1, new SkillNode(-1, "Normal Oak", "1% of Life Regenerated per second\n2% additional Physical Damage Reduction\n20% increased Physical Damage"));
             SkillNodes.Add(-2, new SkillNode(-2, "Normal Alira", "+5 Mana Regenerated per second\n+20% to Critical Strike Multiplier\n+15% to all Elemental Resistances"));
             SkillNodes.Add(-3, new SkillNode(-3, "Normal Kraityn", "6% increased Attack and Cast Speed\n3% Chance to Dodge Attacks\n6% increased Movement Speed"));
-            SkillNodes.Add(-30, new SkillNode(-30, "Quality bonuses from Gems", ""));
-            SkillNodes[-30].IsActive = true;
-            SkillNodes.Add(-31, new SkillNode(-31, "Main bonuses from Gems", ""));
-            SkillNodes[-31].IsActive = true;
-            SkillNodes.Add(-32, new SkillNode(-32, "Main bonuses from Auras", ""));
-            SkillNodes[-32].IsActive = true;
-            SkillNodes.Add(-33, new SkillNode(-33, "Varios added stats", ""));
-            SkillNodes[-33].IsActive = true;
+            SkillNodes.Add((int)SpecialNodes.GemsQuality, new SkillNode((int)SpecialNodes.GemsQuality, "Quality bonuses from Gems", ""));
+            SkillNodes[(int)SpecialNodes.GemsQuality].IsActive = true;
+            SkillNodes.Add((int)SpecialNodes.GemsBonuses, new SkillNode((int)SpecialNodes.GemsBonuses, "Main bonuses from Gems", ""));
+            SkillNodes[(int)SpecialNodes.GemsBonuses].IsActive = true;
+            SkillNodes.Add((int)SpecialNodes.AuraBonuses, new SkillNode((int)SpecialNodes.AuraBonuses, "Main bonuses from Auras", ""));
+            SkillNodes[(int)SpecialNodes.AuraBonuses].IsActive = true;
+            SkillNodes.Add((int)SpecialNodes.ArmourFromReservedLifeBonuses, new SkillNode((int)SpecialNodes.ArmourFromReservedLifeBonuses, "Varios added stats", ""));
+            SkillNodes[(int)SpecialNodes.ArmourFromReservedLifeBonuses].IsActive = true;
             IsLoaded = true;
         }
 

@@ -54,7 +54,7 @@ namespace POEMate.Tests
             Touch(MotionEventActions.Up, new[] { 1000f }, new[] { 560f });
             Assert.True(view.CTX > 0 && view.CTY > 0);
             Touch(MotionEventActions.Down, new[] { 900f }, new[] { 500f });
-            Touch((MotionEventActions)261, new[] { 900f, 1000f }, new[] { 500f, 500f });
+            Touch(MotionEventActions.Pointer2Down, new[] { 900f, 1000f }, new[] { 500f, 500f });
             for (float x = 1100; x < 3000; x += 100)
             {
                 Touch(MotionEventActions.Move, new[] { 900f, x }, new[] { 500f, 500f });

@@ -203,8 +203,8 @@ namespace POEMate.Droid
                 this._detector.OnTouchEvent(e.Event);
             }
 
-            if (e.Event.Action == MotionEventActions.PointerDown || e.Event.Action == MotionEventActions.PointerDown ||
-                (int)e.Event.Action == 261)
+            if (e.Event.Action == MotionEventActions.PointerDown || e.Event.Action == MotionEventActions.Pointer1Down ||
+                e.Event.Action == MotionEventActions.Pointer2Down)
             {
                 this.IsScaling = true;
             }

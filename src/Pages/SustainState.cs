@@ -319,8 +319,8 @@ namespace POEMate
                 SetMainSkillGem(new SkillGem());
             }
             
-            App.UI.SustainPanelControl.UpdateGemInSlot(99, MainGem);
-            App.UI.SustainPanelControl.Show(99, false);
+            App.UI.SustainPanelControl.UpdateGemInSlot(SustainPanel.MainSkillSlot, MainGem);
+            App.UI.SustainPanelControl.Show(SustainPanel.MainSkillSlot, false);
 
             for (var i = 0; i < NumberOfLinks - 1; i++)
             {

@@ -7,7 +7,7 @@ namespace POEMate
 {
     public partial class SustainPanel : ContentView
     {
-        const int MainSkillSlot = 99;
+        public const int MainSkillSlot = 99;
         int ActiveSlot = -1;
 
         public SustainPanel()

@@ -100,7 +100,7 @@ namespace POEMate
 
             List<Gem> GemsListAll = new List<Gem>();
 
-            if (LastID == 99)
+            if (LastID == SustainPanel.MainSkillSlot)
                 GemsListAll = App.skilltree.MainSkillSustain.AllSkillGems.Cast<Gem>().ToList();
             else
                 GemsListAll = App.skilltree.MainSkillSustain.AllSupportGems.Cast<Gem>().ToList();
