@@ -690,7 +690,7 @@ namespace POEMate
                 p.OrbitAngle = 2 * Math.PI * p.OrbitIndex / SkillNode.skillsPerOrbit[p.GroupSize];
                 p.GroupCenter = new Point(st.groups[node.g].x * p.Scale, st.groups[node.g].y * p.Scale);
                 p.Position = new Point(p.GroupCenter.X - p.OrbitRadius * Math.Sin(-p.OrbitAngle), p.GroupCenter.Y - p.OrbitRadius * Math.Cos(-p.OrbitAngle));
-                p.Arc = (float)(360 * p.OrbitIndex / SkillNode.skillsPerOrbit[p.GroupSize]);
+                p.Arc = 360 * p.OrbitIndex / SkillNode.skillsPerOrbit[p.GroupSize];
                 p.MasteryEffects = node.masteryEffects;
 
                 if (!p.IsSocket)
@@ -1445,7 +1445,7 @@ namespace POEMate
                     SkillNodes.Values.First(p => p.AscendancyStart && p.Ascendancy == AscendancyNames[classId][Ascendancy - 1]).IsActive = true;
                     AscendancyIndex = (int)Ascendancy;
                     }
-                ClassIndex = (int)classId;
+                ClassIndex = classId;
                 StartNodes[ClassIndex].IsActive = true;
                 SkillNodes[StartNodes[ClassIndex].NodeID].IsActive = true;
                 int offset = 6;
@@ -1485,7 +1485,7 @@ namespace POEMate
             List<string> Ascs = new List<string>();
             Ascs.AddRange(AscendancyNames[ClassIndex]);
             byte[] bytes = new byte[(active.Count * 2) + 7];
-            byte[] intBytes = BitConverter.GetBytes((int)4);
+            byte[] intBytes = BitConverter.GetBytes(4);
             bytes[0] = intBytes[3];
             bytes[1] = intBytes[2];
             bytes[2] = intBytes[1];

@@ -44,7 +44,7 @@ namespace POEMate
         }
         public int GetHashCode(AttributeSum obj)
         {
-            return (int)(obj.Text.GetHashCode());
+            return obj.Text.GetHashCode();
         }
     }
 }

@@ -66,7 +66,7 @@ namespace POEMate
             Attributes = new string[arrayValue.Length];
 
             for (int i = 0; i < arrayValue.Length; i++){
-                Attributes[i] = (string)arrayValue[i];
+                Attributes[i] = arrayValue[i];
             }
         }
 

@@ -15,7 +15,6 @@ namespace POEMate
 
 		protected override void OnTapped()
 		{
-			var r = BindingContext;
 		}
 	}
 }

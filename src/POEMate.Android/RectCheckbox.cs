@@ -42,7 +42,6 @@ namespace POEMate
       HorizontalOptions = LayoutOptions.End;
       VerticalOptions = LayoutOptions.Center;
 
-      var gesture = new TapGestureRecognizer();
       InputTransparent = true;
     }
 

@@ -41,8 +41,6 @@ namespace POEMate.Droid
         public void LoadTextures()
         {
             this.XFView.Textures = new List<byte[]>();
-            var w = new BitmapFactory.Options();
-            w.InScaled = false;
             using (var stream = this.GetAssetStream("background.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
             using (var stream = this.GetAssetStream("Assets.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));
             using (var stream = this.GetAssetStream("Inactive.png")) this.XFView.Textures.Add(bitmapToByteArray(BitmapFactory.DecodeStream(stream)));

@@ -213,7 +213,7 @@ namespace POEMate
 
         private void OnNumberOfLinksChanged()
         {
-            SetSupportsNumber((int)NumberOfLinks);
+            SetSupportsNumber(NumberOfLinks);
         }           
 
         private void Gems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

@@ -91,8 +91,6 @@ namespace POEMate
 			if (!File.Exists(saveFile))
 				return;
 
-			string allText = File.ReadAllText(saveFile);
-
 			string contents = File.ReadAllText(saveFile);
 
 			build = JsonConvert.DeserializeObject<Build>(contents);

@@ -68,11 +68,6 @@ namespace Android.Graphics
 
     public static class BitmapFactory
     {
-        public class Options : Java.Lang.Object
-        {
-            public bool InScaled { get; set; } = true;
-        }
-
         public static Bitmap DecodeStream(Stream stream)
         {
             if (stream == null)

@@ -83,8 +83,7 @@ namespace POEMate
         void SupportGemTap_Tapped(object sender, EventArgs eventArs)
         {
             var sendgrid = (Grid)sender;
-            var BindingX = (Gem)sendgrid.BindingContext;
-            LastGem = BindingX;
+            LastGem = (Gem)sendgrid.BindingContext;
 
             GemSelectedEventArgs EventArgs = new GemSelectedEventArgs();
             EventArgs.SelectedGem = LastGem;
