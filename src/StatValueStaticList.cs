@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using NGraphics;
 
 using UIColor = Xamarin.Forms.Color;
-using UIFont = Xamarin.Forms.NControl.Abstractions.NFont;
 using FontModel = NGraphics.Font;
 using PointF = NGraphics.Point;
-using Xamarin.Forms.NControl.Abstractions;
 
 namespace POEMate
 {

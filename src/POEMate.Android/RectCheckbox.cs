@@ -8,7 +8,6 @@ using NGraphics;
 using FontModel = NGraphics.Font;
 
 using UIColor = Xamarin.Forms.Color;
-using UIFont = Xamarin.Forms.NControl.Abstractions.NFont;
 using Color = Xamarin.Forms.Color;
 using Point = NGraphics.Point;
 using Rect = NGraphics.Rect;

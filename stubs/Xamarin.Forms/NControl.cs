@@ -1,4 +1,4 @@
-// Stand-in for NControl: a Xamarin.Forms view drawn through an NGraphics canvas, and NFont. Invalidate draws the view, sized by its
+// Stand-in for NControl: a Xamarin.Forms view drawn through an NGraphics canvas. Invalidate draws the view, sized by its
 // requests in device pixels, on a RecordingCanvas kept in Drawn.
 namespace NControl.Abstractions
 {
@@ -17,12 +17,5 @@ namespace NControl.Abstractions
             Draw(canvas, new global::NGraphics.Rect(0, 0, WidthRequest * density, HeightRequest * density));
             Drawn = canvas;
         }
-    }
-}
-
-namespace Xamarin.Forms.NControl.Abstractions
-{
-    public class NFont
-    {
     }
 }
